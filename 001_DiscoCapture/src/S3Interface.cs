@@ -28,7 +28,7 @@ public class S3Interface : MonoBehaviour {
 
 	public Dictionary<Bucket, string> bucketMap;
 
-  public static readonly string bucketRoot = "https://s3-us-west-2.amazonaws.com/";
+  public static string bucketRoot = "https://s3-us-west-2.amazonaws.com/";
   public static readonly string S3ColorDataLatest = "captureData/";
   public static readonly string S3ColorDataSuffix = "production";
   public static readonly int MaxCaptures = 20;

@@ -49,7 +49,7 @@ public class UICaptureTemplatePicker : UIProjectPicker
 	public void OnEnable()
 	{
         // Capture processing is paused while the template gallery is visible.
-        CaptureManager.instance.shouldProcess = false;
+        DiscoCapture.CaptureController.Instance.shouldProcess = false;
 	}
 
     /// <summary>
@@ -57,7 +57,7 @@ public class UICaptureTemplatePicker : UIProjectPicker
     /// </summary>
     public void OnDisable()
     {
-        CaptureManager.instance.shouldProcess = true;
+        DiscoCapture.CaptureController.Instance.shouldProcess = true;
     }
 
 }

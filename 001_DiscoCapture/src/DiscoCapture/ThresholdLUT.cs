@@ -65,7 +65,7 @@ namespace DiscoCapture
             
             // Inverse equation for converting a CCT to our zero based index looks like:
             // i = roundDown((cct - CCT_MIN) / (CCT_MAX - CCT_MIN) * numIndices)
-            int cctIndex = Mathf.FloorToInt((cct - ColorClassifierData.MinCCTFromData) / (ColorClassifierData.MaxCCTFromData - ColorClassifierData.MinCCTFromData) * CCTIndexCount);
+            int cctIndex = Mathf.FloorToInt((float)((cct - ColorClassifierData.MinCCTFromData) / (ColorClassifierData.MaxCCTFromData - ColorClassifierData.MinCCTFromData) * CCTIndexCount));
             // Clamped so a CCT outside the data range maps to the first or last block.
             cctIndex = Mathf.Clamp(cctIndex, 0, CCTIndexCount - 1);
             

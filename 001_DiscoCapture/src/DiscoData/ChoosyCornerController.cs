@@ -61,9 +61,9 @@ namespace DiscoData
         public RectTransform gameBoardBlockPrefab;
         private Image[,] blockDisplayImages;
         private Dictionary<BlockColor, Color> _blockColorToUnityColor = new Dictionary<BlockColor, Color> {
-            {BlockColor.RED, Color.red}, {BlockColor.ORANGE, Color.Lerp(Color.red, Color.yellow, 0.5f)}, {BlockColor.YELLOW, Color.yellow},
-            {BlockColor.GREEN, Color.green}, {BlockColor.BLUE, Color.blue}, {BlockColor.PURPLE, new Color(0.54901963f, 0.25882354f, 0.95686275f)},
-            {BlockColor.PINK, new Color(0.95686275f, 0.25882354f, 0.83137256f)}, {BlockColor.WHITE, Color.white},{BlockColor.BLACK, Color.black}};
+            {BlockColor.Red, Color.red}, {BlockColor.Orange, Color.Lerp(Color.red, Color.yellow, 0.5f)}, {BlockColor.Yellow, Color.yellow},
+            {BlockColor.Green, Color.green}, {BlockColor.Blue, Color.blue}, {BlockColor.Purple, new Color(0.54901963f, 0.25882354f, 0.95686275f)},
+            {BlockColor.Pink, new Color(0.95686275f, 0.25882354f, 0.83137256f)}, {BlockColor.White, Color.white},{BlockColor.Blank, Color.black}};
 
         private CLAHE _clahe;
         private double _claheClip;
@@ -395,7 +395,7 @@ namespace DiscoData
             // Every ".jpg" occurrence in the URL is replaced, not only the extension.
             string metaDataURL = url.Replace(".jpg", ".json");
 
-            S3Interface.instance.DeleteCaptureData(url, metaDataURL);
+            StartCoroutine(S3Interface.instance.DeleteCaptureData(url, metaDataURL));
 
             LoadImageFromS3AtIndex(_currentPathIndex);
         }
@@ -688,7 +688,7 @@ namespace DiscoData
                 // on that corner.
                 cornerCamera.transform.position = corners[i].position + new Vector3(0, 0, -1);
                 cornerCamera.Render();
-                cornerZoomTextures[i].ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0, false);
+                cornerZoomTextures[i].ReadPixels(new UnityEngine.Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0, false);
                 cornerZoomTextures[i].Apply();
             }
             RenderTexture.active = null;

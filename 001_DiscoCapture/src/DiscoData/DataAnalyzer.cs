@@ -358,7 +358,7 @@ namespace DiscoData
             // The classifier is set up from the first processed frame only. Later frames reuse
             // that layout.
             if (!ColorClassifier.Initialized)
-                ColorClassifier.Initialize(ProcessorEnvironment.HsvMat, ProcessorEnvironment.GameBoard);
+                ColorClassifier.Initialize(ProcessorEnvironment.HsvMat, ProcessorEnvironment.GameBoard, CaptureController.FrameBufferLength);
             
             var calculatedCCT = CaptureController.Instance.cctProcessor.Process(_perspectiveCorrectedMat, _BoardMarginMask);
             // A non-finite colour temperature skips the frame before classification, so it is
@@ -374,7 +374,7 @@ namespace DiscoData
             ColorClassifier.CopyFrameToBuffer(0, (float)calculatedCCT);
             ColorClassifier.SetCCTNotchOffset(0);
             ColorClassifier.ClassifyAllBlocks(true);
-            if (recordData) ColorClassifier.RecordAllRoiData(metaData, ColorCurveData, calculatedCCT);
+            if (recordData) ColorClassifier.RecordAllRoiData(metaData, ColorCurveData, calculatedCCT, 0);
         }
 
         private void PopulateFileDicitonaty(string[] files)
