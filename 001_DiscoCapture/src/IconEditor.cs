@@ -291,7 +291,7 @@ public class IconEditor : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
     /// </summary>
     public void OnPointerClick(PointerEventData eventData)
     {
-        if (!CalculateCurrentBlockLocation(eventData.position)) 
+        if (isDragging || !CalculateCurrentBlockLocation(eventData.position)) 
             return;
 
         SaveState();

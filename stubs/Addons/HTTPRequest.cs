@@ -1,9 +1,10 @@
-// Stand-in for the BestHTTP add-on: HTTPRequest, HTTPResponse, HTTPMethods and
-// OnRequestFinishedDelegate, sending over HttpClient. The callback runs on the main thread, from the
+// Stand-in for the BestHTTP add-on: HTTPRequest, HTTPResponse, HTTPMethods,
+// OnRequestFinishedDelegate and the HTTPManager.Proxy setting, sending over HttpClient. The callback runs on the main thread, from the
 // frame loop or from the request's own MoveNext when a coroutine waits on it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -13,6 +14,27 @@ namespace BestHTTP
 	public enum HTTPMethods { Get, Post, Put }
 
 	public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
+
+	public class HTTPProxy
+	{
+		public Uri Address { get; }
+
+		public HTTPProxy(Uri address)
+		{
+			Address = address;
+		}
+	}
+
+	public static class HTTPManager
+	{
+		// When set, requests go through this proxy; the engine host's reset clears it.
+		public static HTTPProxy Proxy { get; set; }
+
+		static HTTPManager()
+		{
+			UnityEngine.EngineHost.Resetting += () => Proxy = null;
+		}
+	}
 
 	public class HTTPResponse
 	{
@@ -93,7 +115,9 @@ namespace BestHTTP
 					if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
 						message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
 				}
-				using (HttpResponseMessage response = await client.SendAsync(message).ConfigureAwait(false))
+				using (HttpClient proxied = HTTPManager.Proxy == null ? null
+					: new HttpClient(new HttpClientHandler { Proxy = new WebProxy(HTTPManager.Proxy.Address), UseProxy = true }))
+				using (HttpResponseMessage response = await (proxied ?? client).SendAsync(message).ConfigureAwait(false))
 					return new HTTPResponse { StatusCode = (int)response.StatusCode };
 			}
 			catch (Exception)

@@ -93,8 +93,8 @@ namespace DiscoCapture
             for (int i = 0; i < 4; i++)
             {
                 cornersMat.get(i, 0, _CurrentPoint);
-                _CornerBuffer[i].x = _CurrentPoint[0];
-                _CornerBuffer[i].y = _CurrentPoint[1];
+                // Fresh points: after a sort the buffer holds the caller's own points.
+                _CornerBuffer[i] = new Point(_CurrentPoint[0], _CurrentPoint[1]);
             }
 
             // The mean is computed from the raw corners before any slot is written, so it does not
@@ -150,17 +150,15 @@ namespace DiscoCapture
         }
 
         /// <summary>
-        /// Same as the array overload. The list must already contain four Point objects. After a
-        /// flip, the list holds references to objects in _CornerBuffer, so the next call rewrites
-        /// them.
+        /// Same as the array overload. The list must already contain four Point objects.
         /// </summary>
         public static void SortCorners(ref List<Point> cornersToReturn, MatOfPoint2f cornersMat)
         {
             for (int i = 0; i < 4; i++)
             {
                 cornersMat.get(i, 0, _CurrentPoint);
-                _CornerBuffer[i].x = _CurrentPoint[0];
-                _CornerBuffer[i].y = _CurrentPoint[1];
+                // Fresh points: after a sort the buffer holds the caller's own points.
+                _CornerBuffer[i] = new Point(_CurrentPoint[0], _CurrentPoint[1]);
             }
 
             Point cornerCenter = FindCenterOfPoints(_CornerBuffer);

@@ -231,9 +231,8 @@ namespace DiscoCapture
 			Keyframe[] keyFrames = new Keyframe[crtKeyFrame];
 			for(int i = 0; i < crtKeyFrame; ++i)
 			{
-				// With CCTs running from minCCT to maxCCT, 20 / span maps that range onto 0..20
-				// only once they are taken relative to minCCT.
-				double x = colorChannelData.xVals[i] * _CCTScale;
+				// Taken relative to minCCT, so 20 / span maps minCCT..maxCCT onto 0..20.
+				double x = (colorChannelData.xVals[i] - MinCCTFromData) * _CCTScale;
 				double y = colorChannelData.yVals[i] * _HueScale;
 				keyFrames[i] = new Keyframe((float)x, (float)y);
 			}

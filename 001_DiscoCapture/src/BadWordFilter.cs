@@ -1,0 +1,4 @@
+// BatchAnimationJob imports this namespace and uses nothing from it.
+namespace BadWordFilter
+{
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+/// <summary>
+/// A character: its animations by name.
+/// </summary>
+public class BloxelCharacter : BloxelProject {
+
+	public static string directory = "characters";
+	public static string filename = "character.json";
+
+	public Dictionary<string, BloxelAnimation> animations = new Dictionary<string, BloxelAnimation>();
+
+	protected override string kindDirectory { get { return directory; } }
+	protected override string kindFilename { get { return filename; } }
+
+	protected override IEnumerable<BloxelProject> Children() {
+		return animations.Values;
+	}
+
+	/// <summary>
+	/// Reads a saved character; a file without an ID gets a new one only when generateID is set.
+	/// </summary>
+	public BloxelCharacter(JsonTextReader reader, bool generateID) {
+		Populate(reader);
+		InitID(generateID);
+	}
+
+	public static DirectoryInfo[] GetSavedProjects() {
+		return GetSavedIn(directory);
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// The navigation menu on the overlay; full-screen menus are moved under it.
+/// </summary>
+public class UIOverlayNavMenu : MonoBehaviour
+{
+	public static UIOverlayNavMenu instance;
+
+	void Awake()
+	{
+		if (instance == null)
+		{
+			instance = this;
+		}
+	}
+}

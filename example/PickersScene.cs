@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BloxelCreator;
+using DiscoCapture;
+using EnhancedUI.EnhancedScroller;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// `pickers <persistent folder>`: the pickers' scene on the projects saved in the folder. Prints each
+/// picker's cells once they are filled, then reads commands from standard input: click
+/// &lt;board|animation|color|template&gt; &lt;index&gt;, templates, hide, scrollto &lt;palette colour&gt;, quit.
+/// </summary>
+public static class PickersScene
+{
+	public static int Run(string[] args)
+	{
+		if (args.Length < 1)
+		{
+			Console.WriteLine("usage: pickers <persistent folder>");
+			return 1;
+		}
+		EngineHost.Reset();
+		EngineHost.SetPaths(Path.GetFullPath(args[0]), AssetsPath());
+
+		new GameObject("AssetManager").AddComponent<AssetManager>();
+		new GameObject("CaptureController").AddComponent<CaptureController>();
+		UIProjectScrollElement projectCell = ProjectCellPrefab();
+		UIColorScrollElement colorCell = ColorCellPrefab();
+
+		GameObject managerObject = new GameObject("ScrollPickerManager");
+		managerObject.SetActive(false);
+		ScrollPickerManager manager = managerObject.AddComponent<ScrollPickerManager>();
+		manager.uiBoardPicker = Picker<UIBoardPicker>(managerObject, "UIBoardPicker");
+		manager.uiBoardPicker.scrollElementPrefab = projectCell;
+		manager.uiAnimationPicker = Picker<UIAnimationPicker>(managerObject, "UIAnimationPicker");
+		manager.uiAnimationPicker.scrollElementPrefab = projectCell;
+		manager.uiColorPicker = Picker<UIColorPicker>(managerObject, "UIColorPicker");
+		manager.uiColorPicker.scrollElementPrefab = colorCell;
+		UICaptureTemplatePicker templatePicker = Picker<UICaptureTemplatePicker>(managerObject, "UICaptureTemplatePicker");
+		templatePicker.scrollElementPrefab = projectCell;
+		templatePicker.gameObject.SetActive(false);
+		managerObject.SetActive(true);
+
+		Dictionary<string, EnhancedScroller> scrollers = new Dictionary<string, EnhancedScroller>
+		{
+			{ "board", manager.uiBoardPicker.enhancedScroller },
+			{ "animation", manager.uiAnimationPicker.enhancedScroller },
+			{ "color", manager.uiColorPicker.enhancedScroller },
+		};
+		manager.uiBoardPicker.OnProjectSelect += p => Console.WriteLine("board picker OnProjectSelect: " + Describe(p));
+		manager.uiAnimationPicker.OnProjectSelect += p => Console.WriteLine("animation picker OnProjectSelect: " + Describe(p));
+		templatePicker.OnProjectSelect += p => Console.WriteLine("template picker OnProjectSelect: " + Describe(p));
+		manager.uiColorPicker.OnColorSelect += e => Console.WriteLine("color picker OnColorSelect: " + e.paletteColor);
+
+		if (!EngineHost.RunUntil(() => AssetManager.instance.templatesLoaded, 6000))
+		{
+			Console.WriteLine("the saved projects never finished loading");
+			return 1;
+		}
+		EngineHost.RunFrames(2);
+		foreach (KeyValuePair<string, EnhancedScroller> pair in scrollers)
+		{
+			Print(pair.Key, pair.Value);
+		}
+
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) continue;
+			switch (words[0])
+			{
+				case "quit":
+					return EngineHost.Errors.Count == 0 ? 0 : 1;
+				case "templates":
+					templatePicker.gameObject.SetActive(true);
+					templatePicker.Init();
+					EngineHost.RunFrame();
+					scrollers["template"] = templatePicker.enhancedScroller;
+					Print("template", templatePicker.enhancedScroller);
+					Console.WriteLine("capture shouldProcess: " + CaptureController.Instance.shouldProcess);
+					break;
+				case "hide":
+					templatePicker.gameObject.SetActive(false);
+					scrollers.Remove("template");
+					Console.WriteLine("template picker hidden; capture shouldProcess: " + CaptureController.Instance.shouldProcess);
+					break;
+				case "scrollto":
+					PaletteColor color;
+					if (words.Length < 2 || !Enum.TryParse(words[1], out color))
+					{
+						Console.WriteLine("scrollto needs one of: " + string.Join(" ", Enum.GetNames(typeof(PaletteColor))));
+						break;
+					}
+					manager.uiColorPicker.ScrollToPaletteColor(color);
+					Console.WriteLine("color scroller at " + manager.uiColorPicker.enhancedScroller.ScrollPosition);
+					break;
+				case "click":
+					EnhancedScroller scroller;
+					int index;
+					if (words.Length < 3 || !scrollers.TryGetValue(words[1], out scroller) || !int.TryParse(words[2], out index) || index < 0 || index >= scroller.ActiveCellViews.Count)
+					{
+						Console.WriteLine("click <" + string.Join("|", scrollers.Keys) + "> <cell index>");
+						break;
+					}
+					Click(scroller.ActiveCellViews[index]);
+					break;
+				default:
+					Console.WriteLine("commands: click <picker> <index>, templates, hide, scrollto <palette colour>, quit");
+					break;
+			}
+		}
+		return EngineHost.Errors.Count == 0 ? 0 : 1;
+	}
+
+	// A press as the event system plays it: down, a quarter second held, up, click, then the release.
+	static void Click(EnhancedScrollerCellView cell)
+	{
+		UIInteractable interactable = cell.GetComponent<UIInteractable>();
+		PointerEventData data = new PointerEventData();
+		interactable.OnPointerDown(data);
+		EngineHost.RunFrames(15);
+		Console.WriteLine("pressed: cell scale " + cell.transform.localScale.x.ToString("0.##"));
+		interactable.OnPointerUp(data);
+		interactable.OnPointerClick(data);
+		EngineHost.RunFrames(15);
+		Console.WriteLine("released: cell scale " + cell.transform.localScale.x.ToString("0.##"));
+	}
+
+	static void Print(string picker, EnhancedScroller scroller)
+	{
+		Console.WriteLine(picker + " picker: " + scroller.ActiveCellViews.Count + " cells");
+		foreach (EnhancedScrollerCellView cell in scroller.ActiveCellViews)
+		{
+			UIProjectScrollElement project = cell as UIProjectScrollElement;
+			UIColorScrollElement color = cell as UIColorScrollElement;
+			Console.WriteLine("  " + cell.dataIndex + ": " + (project != null ? Describe(project.bloxelProject) : color.paletteColor + (color.uiImageLogo.transform.localScale.x > 0 ? " (core colour, logo shown)" : "")));
+		}
+	}
+
+	static string Describe(BloxelProject project)
+	{
+		string text = project.GetType().Name + " " + (project.ID() ?? "(no id)");
+		if (project.tags.Count > 0) text += " tags " + string.Join(",", project.tags);
+		BloxelBoard board = project as BloxelBoard;
+		if (board != null)
+		{
+			int coloured = 0;
+			foreach (BlockColor c in board.blockColors) if (c != BlockColor.Blank) coloured++;
+			text += ", " + coloured + " coloured blocks";
+		}
+		return text;
+	}
+
+	public static T Picker<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.AddComponent<EnhancedScroller>();
+		return go.AddComponent<T>();
+	}
+
+	public static UIProjectScrollElement ProjectCellPrefab()
+	{
+		UIProjectScrollElement cell = PopupScenes.Prefab("UIProjectScrollElement").AddComponent<UIProjectScrollElement>();
+		cell.uiInteractable = cell.GetComponent<UIInteractable>();
+		cell.uiProjectCover = PopupScenes.Child<UIProjectCover>(cell.gameObject, "Cover");
+		cell.uiProjectCover.uiRawImage = cell.uiProjectCover.gameObject.AddComponent<RawImage>();
+		return cell;
+	}
+
+	public static UIColorScrollElement ColorCellPrefab()
+	{
+		UIColorScrollElement cell = PopupScenes.Prefab("UIColorScrollElement").AddComponent<UIColorScrollElement>();
+		cell.uiInteractable = cell.GetComponent<UIInteractable>();
+		cell.uiImageLogo = PopupScenes.Child<Image>(cell.gameObject, "Logo");
+		return cell;
+	}
+
+	static string AssetsPath()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (dir != null && !Directory.Exists(Path.Combine(dir, "001_DiscoCapture", "Assets")))
+			dir = Path.GetDirectoryName(dir);
+		return Path.Combine(dir ?? ".", "001_DiscoCapture", "Assets");
+	}
+}
