@@ -79,7 +79,9 @@ public static class CaptureDataScenes
 		analyzer.downloadInterstitial.uiButtonDownloadAll.onClick.Invoke();
 		Wait(() => !analyzer.downloadInterstitial.gameObject.activeSelf);
 		Console.WriteLine(analyzer.statusText.text);
-		foreach (string f in Directory.GetFiles(Application.dataPath + CaptureImageLoader.SavePath))
+		string[] saved = Directory.GetFiles(Application.dataPath + CaptureImageLoader.SavePath);
+		Array.Sort(saved);
+		foreach (string f in saved)
 			Console.WriteLine("  " + f);
 		return 0;
 	}

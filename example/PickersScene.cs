@@ -1,27 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BloxelCreator;
 using DiscoCapture;
 using EnhancedUI.EnhancedScroller;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-/// <summary>
-/// `pickers <persistent folder>`: the pickers' scene on the projects saved in the folder. Prints each
-/// picker's cells once they are filled, then reads commands from standard input: click
-/// &lt;board|animation|color|template&gt; &lt;index&gt;, templates, hide, scrollto &lt;palette colour&gt;, quit.
-/// </summary>
+// `pickers <persistent folder>`: the pickers' scene on the projects saved there; prints each picker's
+// cells, then runs the commands read from standard input (Program's usage).
 public static class PickersScene
 {
 	public static int Run(string[] args)
 	{
-		if (args.Length < 1)
-		{
-			Console.WriteLine("usage: pickers <persistent folder>");
-			return 1;
-		}
+		if (args.Length < 1) { Console.WriteLine("usage: pickers <persistent folder>"); return 1; }
 		EngineHost.Reset();
 		EngineHost.SetPaths(Path.GetFullPath(args[0]), AssetsPath());
 
@@ -44,27 +37,17 @@ public static class PickersScene
 		templatePicker.gameObject.SetActive(false);
 		managerObject.SetActive(true);
 
-		Dictionary<string, EnhancedScroller> scrollers = new Dictionary<string, EnhancedScroller>
+		Dictionary<string, UIScrollTipController> pickers = new Dictionary<string, UIScrollTipController>
 		{
-			{ "board", manager.uiBoardPicker.enhancedScroller },
-			{ "animation", manager.uiAnimationPicker.enhancedScroller },
-			{ "color", manager.uiColorPicker.enhancedScroller },
+			{ "board", manager.uiBoardPicker }, { "animation", manager.uiAnimationPicker }, { "color", manager.uiColorPicker }, { "template", templatePicker },
 		};
-		manager.uiBoardPicker.OnProjectSelect += p => Console.WriteLine("board picker OnProjectSelect: " + Describe(p));
-		manager.uiAnimationPicker.OnProjectSelect += p => Console.WriteLine("animation picker OnProjectSelect: " + Describe(p));
-		templatePicker.OnProjectSelect += p => Console.WriteLine("template picker OnProjectSelect: " + Describe(p));
+		foreach (string name in new[] { "board", "animation", "template" })
+			((UIProjectPicker)pickers[name]).OnProjectSelect += p => Console.WriteLine(name + " picker OnProjectSelect: " + Describe(p));
 		manager.uiColorPicker.OnColorSelect += e => Console.WriteLine("color picker OnColorSelect: " + e.paletteColor);
 
-		if (!EngineHost.RunUntil(() => AssetManager.instance.templatesLoaded, 6000))
-		{
-			Console.WriteLine("the saved projects never finished loading");
-			return 1;
-		}
+		if (!EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return AssetManager.instance.templatesLoaded; }, 6000)) return 1;
 		EngineHost.RunFrames(2);
-		foreach (KeyValuePair<string, EnhancedScroller> pair in scrollers)
-		{
-			Print(pair.Key, pair.Value);
-		}
+		foreach (string name in new[] { "board", "animation", "color" }) Print(name, pickers[name].enhancedScroller);
 
 		string line;
 		while ((line = Console.ReadLine()) != null)
@@ -79,34 +62,26 @@ public static class PickersScene
 					templatePicker.gameObject.SetActive(true);
 					templatePicker.Init();
 					EngineHost.RunFrame();
-					scrollers["template"] = templatePicker.enhancedScroller;
 					Print("template", templatePicker.enhancedScroller);
 					Console.WriteLine("capture shouldProcess: " + CaptureController.Instance.shouldProcess);
 					break;
 				case "hide":
 					templatePicker.gameObject.SetActive(false);
-					scrollers.Remove("template");
 					Console.WriteLine("template picker hidden; capture shouldProcess: " + CaptureController.Instance.shouldProcess);
 					break;
 				case "scrollto":
 					PaletteColor color;
-					if (words.Length < 2 || !Enum.TryParse(words[1], out color))
-					{
-						Console.WriteLine("scrollto needs one of: " + string.Join(" ", Enum.GetNames(typeof(PaletteColor))));
-						break;
-					}
+					if (words.Length < 2 || !Enum.TryParse(words[1], out color)) { Console.WriteLine("colours: " + string.Join(" ", Enum.GetNames(typeof(PaletteColor)))); break; }
 					manager.uiColorPicker.ScrollToPaletteColor(color);
 					Console.WriteLine("color scroller at " + manager.uiColorPicker.enhancedScroller.ScrollPosition);
 					break;
 				case "click":
-					EnhancedScroller scroller;
+					UIScrollTipController picker;
 					int index;
-					if (words.Length < 3 || !scrollers.TryGetValue(words[1], out scroller) || !int.TryParse(words[2], out index) || index < 0 || index >= scroller.ActiveCellViews.Count)
-					{
-						Console.WriteLine("click <" + string.Join("|", scrollers.Keys) + "> <cell index>");
-						break;
-					}
-					Click(scroller.ActiveCellViews[index]);
+					if (words.Length < 3 || !pickers.TryGetValue(words[1], out picker) || !int.TryParse(words[2], out index) || index < 0 || index >= picker.enhancedScroller.ActiveCellViews.Count)
+						Console.WriteLine("click <board|animation|color|template> <shown cell index>");
+					else
+						Click(picker.enhancedScroller.ActiveCellViews[index]);
 					break;
 				default:
 					Console.WriteLine("commands: click <picker> <index>, templates, hide, scrollto <palette colour>, quit");
@@ -116,18 +91,17 @@ public static class PickersScene
 		return EngineHost.Errors.Count == 0 ? 0 : 1;
 	}
 
-	// A press as the event system plays it: down, a quarter second held, up, click, then the release.
+	// A press as the event system plays it: down, held a quarter second, up and click, released.
 	static void Click(EnhancedScrollerCellView cell)
 	{
 		UIInteractable interactable = cell.GetComponent<UIInteractable>();
-		PointerEventData data = new PointerEventData();
-		interactable.OnPointerDown(data);
+		interactable.OnPointerDown(null);
 		EngineHost.RunFrames(15);
-		Console.WriteLine("pressed: cell scale " + cell.transform.localScale.x.ToString("0.##"));
-		interactable.OnPointerUp(data);
-		interactable.OnPointerClick(data);
+		string pressed = cell.transform.localScale.x.ToString("0.##");
+		interactable.OnPointerUp(null);
+		interactable.OnPointerClick(null);
 		EngineHost.RunFrames(15);
-		Console.WriteLine("released: cell scale " + cell.transform.localScale.x.ToString("0.##"));
+		Console.WriteLine("cell scale pressed " + pressed + ", released " + cell.transform.localScale.x.ToString("0.##"));
 	}
 
 	static void Print(string picker, EnhancedScroller scroller)
@@ -146,16 +120,10 @@ public static class PickersScene
 		string text = project.GetType().Name + " " + (project.ID() ?? "(no id)");
 		if (project.tags.Count > 0) text += " tags " + string.Join(",", project.tags);
 		BloxelBoard board = project as BloxelBoard;
-		if (board != null)
-		{
-			int coloured = 0;
-			foreach (BlockColor c in board.blockColors) if (c != BlockColor.Blank) coloured++;
-			text += ", " + coloured + " coloured blocks";
-		}
-		return text;
+		return board == null ? text : text + ", " + board.blockColors.Cast<BlockColor>().Count(c => c != BlockColor.Blank) + " coloured blocks";
 	}
 
-	public static T Picker<T>(GameObject parent, string name) where T : Component
+	static T Picker<T>(GameObject parent, string name) where T : Component
 	{
 		GameObject go = new GameObject(name);
 		go.transform.SetParent(parent.transform, false);
@@ -163,7 +131,7 @@ public static class PickersScene
 		return go.AddComponent<T>();
 	}
 
-	public static UIProjectScrollElement ProjectCellPrefab()
+	static UIProjectScrollElement ProjectCellPrefab()
 	{
 		UIProjectScrollElement cell = PopupScenes.Prefab("UIProjectScrollElement").AddComponent<UIProjectScrollElement>();
 		cell.uiInteractable = cell.GetComponent<UIInteractable>();
@@ -172,7 +140,7 @@ public static class PickersScene
 		return cell;
 	}
 
-	public static UIColorScrollElement ColorCellPrefab()
+	static UIColorScrollElement ColorCellPrefab()
 	{
 		UIColorScrollElement cell = PopupScenes.Prefab("UIColorScrollElement").AddComponent<UIColorScrollElement>();
 		cell.uiInteractable = cell.GetComponent<UIInteractable>();

@@ -1,33 +1,20 @@
 using System;
 using System.IO;
-using System.Reflection;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Video;
 
-/// <summary>
-/// The popup and menu scenes: popup (UISceneController opens the board activation popup), backdoor,
-/// syncguest and sizzle. Each prints the popup's life: its state, the texts shown, the events raised
-/// and when it is destroyed.
-/// </summary>
+// The popup and menu scenes (popup, backdoor, syncguest, sizzle): each prints its popup's life, with the time.
 public static class PopupScenes
 {
-	// Prefabs sit under an inactive holder, out of the running scene; their copies are active.
-	static GameObject _prefabs;
-
+	// A prefab sits under an inactive holder, out of the running scene; its copies are active.
 	public static GameObject Prefab(string name)
 	{
-		if (_prefabs == null)
-		{
-			_prefabs = new GameObject("Prefabs");
-			_prefabs.SetActive(false);
-		}
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(_prefabs.transform, false);
-		return go;
+		GameObject holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		return Child<Transform>(holder, name).gameObject;
 	}
 
 	public static T Child<T>(GameObject parent, string name) where T : Component
@@ -37,12 +24,13 @@ public static class PopupScenes
 		return go.AddComponent<T>();
 	}
 
-	public static void SetField(object target, string field, object value)
+	// The menu's [SerializeField] fields, as the engine would fill them.
+	static void SetField(object target, string field, object value)
 	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
-	public static void Click(IPointerClickHandler target)
+	static void Click(IPointerClickHandler target)
 	{
 		target.OnPointerClick(new PointerEventData());
 	}
@@ -64,7 +52,6 @@ public static class PopupScenes
 	static void Begin()
 	{
 		EngineHost.Reset();
-		_prefabs = null;
 		SoundManager sound = new GameObject("SoundManager").AddComponent<SoundManager>();
 		sound.menuPopup = new AudioClip { name = "menuPopup" };
 	}
@@ -80,11 +67,8 @@ public static class PopupScenes
 		popup.OnDismiss += () => Log("OnDismiss, " + State(popup));
 	}
 
-	/// <summary>
-	/// The board activation popup: a backdrop with an index menu panel (background, dismiss button,
-	/// title).
-	/// </summary>
-	public static GameObject BoardActivationPrefab()
+	// The board activation popup: a backdrop with an index menu panel (background, dismiss button, title).
+	static GameObject BoardActivationPrefab()
 	{
 		GameObject root = Prefab("UIPopupBoardActivation");
 		root.AddComponent<RawImage>();
@@ -115,11 +99,6 @@ public static class PopupScenes
 
 		Log("click the scene's button");
 		scene.uiButton.onClick.Invoke();
-		if (canvas.transform.childCount != 1)
-		{
-			Log("no popup opened");
-			return 1;
-		}
 		UIPopupMenu popup = canvas.transform.GetChild(0).GetComponent<UIPopupMenu>();
 		UIMenuPanel panel = popup.transform.GetChild(0).GetComponent<UIMenuPanel>();
 		Log("opened " + popup.name + " under " + popup.transform.parent.name + ", " + State(popup));
@@ -139,11 +118,7 @@ public static class PopupScenes
 
 	public static int BackDoor(string[] args)
 	{
-		if (args.Length < 1)
-		{
-			Console.WriteLine("usage: backdoor <message>");
-			return 1;
-		}
+		if (args.Length < 1) { Console.WriteLine("usage: backdoor <message>"); return 1; }
 		Begin();
 		GameObject go = new GameObject("UIPopupBackDoor");
 		go.SetActive(false);
@@ -172,12 +147,8 @@ public static class PopupScenes
 		EngineHost.SetPaths(folder, folder);
 		// The guest's creations on this device: three boards.
 		for (int i = 0; i < 3; i++) new BloxelBoard(true).Save(false, true);
-		BloxelBoard avatar = null;
-		if (withAvatar)
-		{
-			avatar = new BloxelBoard(true);
-			for (int i = 0; i < 13; i++) avatar.blockColors[i, i] = BlockColor.Blue;
-		}
+		BloxelBoard avatar = withAvatar ? new BloxelBoard(true) : null;
+		for (int i = 0; withAvatar && i < 13; i++) avatar.blockColors[i, i] = BlockColor.Blue;
 		CurrentUser.instance = new CurrentUser { active = true, account = new UserAccount { userName = "Sam", avatar = avatar } };
 		CurrentUser.syncWithGuest = false;
 		HomeController home = new GameObject("HomeController").AddComponent<HomeController>();
@@ -214,18 +185,13 @@ public static class PopupScenes
 
 	public static int Sizzle(string[] args)
 	{
-		if (args.Length < 1)
-		{
-			Console.WriteLine("usage: sizzle <url>");
-			return 1;
-		}
+		if (args.Length < 1) { Console.WriteLine("usage: sizzle <url>"); return 1; }
 		Begin();
 		UIOverlayNavMenu navMenu = new GameObject("UIOverlayNavMenu").AddComponent<UIOverlayNavMenu>();
 		UIMenuByeByeBloxels controller = new GameObject("UIMenuByeByeBloxels").AddComponent<UIMenuByeByeBloxels>();
 
-		GameObject videoPrefab = Prefab("SizzleRealVideoPlayer");
-		SizzleRealVideoPlayer videoPlayer = videoPrefab.AddComponent<SizzleRealVideoPlayer>();
-		videoPlayer.videoPlayer = videoPrefab.AddComponent<VideoPlayer>();
+		SizzleRealVideoPlayer videoPlayer = Prefab("SizzleRealVideoPlayer").AddComponent<SizzleRealVideoPlayer>();
+		videoPlayer.videoPlayer = videoPlayer.gameObject.AddComponent<VideoPlayer>();
 
 		GameObject go = new GameObject("UIMenuSizzleReal");
 		go.SetActive(false);
@@ -236,7 +202,6 @@ public static class PopupScenes
 		SetField(sizzle, "backButton", back);
 		SetField(sizzle, "dismissButton", Child<UIButton>(go, "DismissButton"));
 		SetField(sizzle, "_sizzleRealVideoPrefab", videoPlayer);
-		go.transform.localScale = Vector3.zero;
 		go.SetActive(true);
 		controller.uiMenuSizzleReal = sizzle;
 

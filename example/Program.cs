@@ -37,6 +37,8 @@ scenes:
                                 nudge i up|down|left|right, contrast+, contrast-, toggle, save,
                                 delete, quit
   curves                        the colour curves of the fetched capture data
+  capture [--edge] <image>...   live capture from the photos (Grid or Edge detection): prints the
+                                corners, the colour temperature and the 13x13 blocks
 ";
 
 	public static int Main(string[] args)
@@ -72,6 +74,8 @@ scenes:
 			case "analyze": return CaptureDataScenes.Analyze(rest);
 			case "label": return CaptureDataScenes.Label(rest);
 			case "curves": return CaptureDataScenes.Curves(rest);
+			// capture (issue 6)
+			case "capture": return CaptureScene.Run(rest);
 			default:
 				Console.WriteLine(Usage);
 				return scene == "" ? 0 : 1;

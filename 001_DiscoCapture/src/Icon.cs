@@ -1,4 +1,5 @@
 using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace VoxelEngine
@@ -32,7 +33,7 @@ namespace VoxelEngine
 			string path = PathFor(fileName, ".json");
 			isNewFile = !File.Exists(path);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllText(path, JsonUtility.ToJson(this));
+			File.WriteAllText(path, JsonConvert.SerializeObject(this));
 		}
 
 		/// <summary>
@@ -44,9 +45,7 @@ namespace VoxelEngine
 			if (!File.Exists(path))
 				return null;
 
-			var icon = new Icon(0, 0);
-			JsonUtility.FromJsonOverwrite(File.ReadAllText(path), icon);
-			return icon;
+			return JsonConvert.DeserializeObject<Icon>(File.ReadAllText(path));
 		}
 
 		/// <summary>

@@ -22,3 +22,9 @@ void _setExposureValue(double setting) { exposureValue = setting; }
 char* GetSettingsURL(void) { return strdup("app-settings:"); }
 
 void OpenSettings(void) { settingsOpened = 1; }
+
+/* Host-facing (not the plugin's API): the kept state, read back by the example and tests. */
+int _cameraSessionState(void) { return session; }
+int64_t _cameraTexturePointer(void) { return texturePointer; }
+double _cameraExposureValue(void) { return exposureValue; }
+void _resetCameraSession(void) { session = CLOSED; texturePointer = 0; exposureValue = 0; settingsOpened = 0; }

@@ -5,7 +5,6 @@
 // bloxels-capture-results/<key> (captures and their metadata), bloxels-account-cloud/<key>
 // (synced project files).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -166,7 +165,10 @@ public class S3UtilityServer
 			string name = Regex.Match(headers, "[\\s;]name=\"?([^\";\\r\\n]*)").Groups[1].Value;
 			string file = ObjectPath(bucket, name);
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllBytes(file, data[(headerEnd + 4)..next]);
+			// Written beside the buckets first, so that an object appears whole.
+			string part = Path.Combine(Folder, Guid.NewGuid().ToString("N") + ".part");
+			File.WriteAllBytes(part, data[(headerEnd + 4)..next]);
+			File.Move(part, file, true);
 			at = next;
 		}
 		return 201;

@@ -106,7 +106,8 @@ namespace UnityEngine
 		{
 			while (true)
 			{
-				var pending = Live().Where(mb => !mb.started).ToList();
+				// Nor for one whose object is already marked for destruction (Destroy in Awake).
+				var pending = Live().Where(mb => !mb.started && !pendingDestroy.Contains(mb) && !pendingDestroy.Contains(mb.gameObject)).ToList();
 				if (pending.Count == 0) return;
 				foreach (var mb in pending)
 				{

@@ -54,8 +54,10 @@ namespace UnityEngine
 			return c;
 		}
 
-		public void SetPixel(int x, int y, Color color) { _pixels[y * _width + x] = Stored(color); }
-		public Color GetPixel(int x, int y) { return _pixels[y * _width + x]; }
+		// Coordinates outside the texture are clamped, as with wrap mode Clamp.
+		public void SetPixel(int x, int y, Color color) { _pixels[Index(x, y)] = Stored(color); }
+		public Color GetPixel(int x, int y) { return _pixels[Index(x, y)]; }
+		int Index(int x, int y) { return Mathf.Clamp(y, 0, _height - 1) * _width + Mathf.Clamp(x, 0, _width - 1); }
 
 		public void SetPixels(Color[] colors) { SetPixels(0, 0, _width, _height, colors); }
 

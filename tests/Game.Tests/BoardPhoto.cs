@@ -29,7 +29,7 @@ static class BoardPhoto
 	/// <summary>
 	/// Writes the photo as PNG; without blocks, the table alone.
 	/// </summary>
-	public static string Write(string path, BlockColor[,] blocks, int seed = 1, float pixelsPerUnit = 1.05f)
+	public static string Write(string path, BlockColor[,] blocks, int seed = 1, float pixelsPerUnit = 0.8f)
 	{
 		DiscoGameBoard board = new DiscoGameBoard();
 		float half = board.centerToCorner(), grid = board.centerToGridCorner(), pitch = board.cubeUnits + board.cubeGutter;

@@ -23,6 +23,8 @@ public class CaptureDataTests : IDisposable
 	readonly string temp = Path.Combine(Path.GetTempPath(), "capturedata-tests-" + Guid.NewGuid().ToString("N"));
 	readonly S3UtilityServer server;
 	readonly string s3Data;
+	// DataAnalyzer sets the capture's frame buffer to one frame.
+	readonly int frameBufferLength = CaptureController.FrameBufferLength;
 
 	public CaptureDataTests()
 	{
@@ -39,6 +41,8 @@ public class CaptureDataTests : IDisposable
 	public void Dispose()
 	{
 		EngineHost.Reset();
+		CaptureController.FrameBufferLength = frameBufferLength;
+		CurrentUser.instance = null;
 		server.Stop();
 		Directory.Delete(temp, true);
 	}
@@ -155,8 +159,13 @@ public class CaptureDataTests : IDisposable
 	public void AnalyzeAllAndRecord_ComparesEachLabelledCaptureWithItsClassification()
 	{
 		BlockColor[,] blocks = BoardPhoto.Pattern();
-		BoardPhoto.Write(s3Data + "0.jpg", blocks);
-		File.Copy(s3Data + "0.jpg", s3Data + "1.jpg");
+		BoardPhoto.Write(s3Data + "0.jpg", blocks, 1, Scale);
+		BoardPhoto.Write(s3Data + "1.jpg", blocks, 2, Scale);
+		// The second photo in warmer light, so the two colour temperatures differ.
+		Texture2D warmer = new Texture2D(2, 2);
+		warmer.LoadImage(File.ReadAllBytes(s3Data + "1.jpg"));
+		warmer.SetPixels32(warmer.GetPixels32().Select(c => new Color32(c.r, c.g, (byte)(c.b * 0.9f), 255)).ToArray());
+		File.WriteAllBytes(s3Data + "1.jpg", warmer.EncodeToPNG());
 		File.Copy(s3Data + "0.jpg", s3Data + "2.jpg");
 		File.WriteAllText(s3Data + "0.json", JsonUtility.ToJson(Labelled(blocks, 0)));
 		BlockColor[,] wrongBottomRow = (BlockColor[,])blocks.Clone();
@@ -175,6 +184,9 @@ public class CaptureDataTests : IDisposable
 		Assert.Equal(13 / 169.0 * 100, Field<double>(analyzer, "totalPercentages"), 6);
 		Assert.Equal(2 * 169, DataAnalyzer.ColorCurveData.Count);
 		Assert.Contains("\"cct\"", File.ReadAllText(Application.dataPath + "/AllTheCaptureJSON.json"));
+		// The warmest capture's white cells are plotted in the last column.
+		Color32[] hues = ((Texture2D)analyzer.visualizer.channelDisplays[0].texture).GetPixels32();
+		Assert.Contains(Enumerable.Range(0, PixelDataVisualizer.TextureHeight), y => hues[y * PixelDataVisualizer.TextureWidth + PixelDataVisualizer.TextureWidth - 1].a > 0);
 	}
 
 	// f, and the labeller's URL filter
@@ -182,7 +194,7 @@ public class CaptureDataTests : IDisposable
 	public void Labeller_SavesDraggedCornersAndMarksComplete_AndDeletes()
 	{
 		BlockColor[,] blocks = BoardPhoto.Pattern();
-		byte[] photo = File.ReadAllBytes(BoardPhoto.Write(Path.Combine(temp, "photo.png"), blocks));
+		byte[] photo = File.ReadAllBytes(BoardPhoto.Write(Path.Combine(temp, "photo.png"), blocks, 1, Scale));
 		SeedCapture("4.jpg.complete", photo, Labelled(blocks, 0));
 		SeedCapture("5.jpg", photo, Labelled(blocks, 12));
 		SeedCapture("6.jpg", photo, null);
@@ -265,12 +277,13 @@ public class CaptureDataTests : IDisposable
 		Assert.False(new CapturedFrameMetaData().CompareBlockColors(captured, out data));
 	}
 
-	/// <summary>
-	/// Metadata for a BoardPhoto capture: its board corners (moved inward by inset pixels) and labels.
-	/// </summary>
+	// Pixels per board unit of the photos.
+	const float Scale = 1.05f;
+
+	// Metadata for a BoardPhoto capture: its board corners (moved inward by inset pixels) and labels.
 	static CapturedFrameMetaData Labelled(BlockColor[,] blocks, float inset)
 	{
-		float half = new DiscoGameBoard().centerToCorner() * 1.05f - inset;
+		float half = new DiscoGameBoard().centerToCorner() * Scale - inset;
 		CapturedFrameMetaData metaData = new CapturedFrameMetaData { deviceName = "Test Phone" };
 		metaData.cornerData = new[] { 320 - half, 240 - half, 320 + half, 240 - half, 320 + half, 240 + half, 320 - half, 240 + half };
 		metaData.SetBlockColors(blocks);
@@ -371,9 +384,7 @@ public class CaptureDataTests : IDisposable
 		return labeller;
 	}
 
-	/// <summary>
-	/// Drags corner i by dx, dy image pixels (y down) as the pointer would.
-	/// </summary>
+	// Corner i by dx, dy image pixels (y down), as the pointer drags it.
 	static void Drag(ChoosyCornerController labeller, int i, float dx, float dy)
 	{
 		BoardCorner handle = labeller.corners[i].GetComponent<BoardCorner>();
@@ -383,9 +394,7 @@ public class CaptureDataTests : IDisposable
 		handle.OnEndDrag(new PointerEventData { position = delta, delta = Vector2.zero });
 	}
 
-	/// <summary>
-	/// Clicks corner i's zoom panel near the middle of the side in direction.
-	/// </summary>
+	// A click near the middle of the side of corner i's zoom panel.
 	static void Nudge(ChoosyCornerController labeller, int i, Vector2 direction)
 	{
 		RawImage panel = labeller.cornerZoomDisplays[i];
@@ -393,10 +402,7 @@ public class CaptureDataTests : IDisposable
 		panel.GetComponent<CornerZoomDisplay>().OnPointerClick(new PointerEventData { position = new Vector2(at.x * 256, at.y * 256) });
 	}
 
-	/// <summary>
-	/// The block whose photo colour is nearest to each cell centre of the labeller's warp, [col, row]
-	/// with row 0 at the bottom.
-	/// </summary>
+	// The block whose photo colour is nearest to each cell centre of the warp, [col, row], row 0 at the bottom.
 	static BlockColor[,] WarpedCells(ChoosyCornerController labeller)
 	{
 		Texture2D warp = (Texture2D)labeller.perspectiveCorrectedDisplayImage.texture;
@@ -452,9 +458,7 @@ public class CaptureDataTests : IDisposable
 		after();
 	}
 
-	/// <summary>
-	/// Runs frames while the requests go on in real time, until done or the timeout.
-	/// </summary>
+	// Frames, while the requests go on in real time, until done or the timeout.
 	static bool Wait(Func<bool> done, double seconds = 10)
 	{
 		DateTime end = DateTime.UtcNow.AddSeconds(seconds);

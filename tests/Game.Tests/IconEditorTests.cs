@@ -193,6 +193,28 @@ public class IconEditorTests : IDisposable
 	}
 
 	[Fact]
+	public void BinaryIconLoadsAndMissingIconsChangeNothing()
+	{
+		Build();
+		string icons = Path.Combine(folder, "Icons");
+		using (var writer = new BinaryWriter(File.Create(Path.Combine(icons, "tiny.bytes"))))
+		{
+			writer.Write(26);
+			writer.Write(26);
+			for (int i = 0; i < 26 * 26; i++)
+			{
+				writer.Write(i == 27 ? 3 : -1);
+				writer.Write(i == 27 ? 0 : -1);
+			}
+		}
+		editor.LoadIconFromBinary("tiny");
+		Assert.Equal("1,1:3", Cells());
+		editor.LoadIconFromBinary("none");
+		editor.LoadIconFromJSON("none");
+		Assert.Equal("1,1:3", Cells());
+	}
+
+	[Fact]
 	public void DropdownListsTheSavedJsonNamesUpToTheFirstDot()
 	{
 		string icons = Path.Combine(folder, "Icons");

@@ -345,6 +345,7 @@ public class MiscTests : IDisposable
 		Assert.True(manager == null && create == null);
 		Assert.Same(first, ClassifierDebugManager.Instance);
 		Assert.True(second == null);
+		Assert.Empty(EngineHost.Errors);
 	}
 
 	// ---- colour tools ----
@@ -370,6 +371,8 @@ public class MiscTests : IDisposable
 	[Fact]
 	public void BrightnessIsTheMeanValueInsideTheRingMask()
 	{
+		// The preview statics are the capture controller's; put them back afterwards.
+		(int height, Size size, Mat hsvMat) = (CaptureController.PreviewHeight, CaptureController.PreviewSize, ProcessorEnvironment.HsvMat);
 		CaptureController.PreviewHeight = 101;
 		CaptureController.PreviewSize = new Size(120, 101);
 		var detector = new BrightnessDetector();
@@ -381,6 +384,7 @@ public class MiscTests : IDisposable
 		Assert.Equal(120, detector.Process(), 6);
 		ProcessorEnvironment.HsvMat = new Mat(99, 100, CvType.CV_8UC3);
 		Assert.Equal(0, detector.Process());
+		(CaptureController.PreviewHeight, CaptureController.PreviewSize, ProcessorEnvironment.HsvMat) = (height, size, hsvMat);
 	}
 
 	[Fact]

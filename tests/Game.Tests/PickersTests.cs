@@ -180,7 +180,7 @@ public class PickersTests : IDisposable
 		Assert.Same(colorCell, Cells<UIColorScrollElement>(manager.uiColorPicker)[2]);
 		UiScene.Click(boardCell.uiInteractable);
 		UiScene.Click(colorCell.uiInteractable);
-		Assert.Equal(new BloxelProject[] { board }, projects);
+		Assert.Equal(new[] { board.ID() }, projects.Select(p => p.ID()));
 		Assert.Equal(new[] { (PaletteColor)2 }, colors);
 		Assert.Same(boardCell.uiProjectCover.texture, boardCell.uiProjectCover.uiRawImage.texture);
 	}

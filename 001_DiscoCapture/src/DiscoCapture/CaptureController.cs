@@ -72,12 +72,6 @@ namespace DiscoCapture
 				_camera.Initialize();
 		}
 
-		private void OnDestroy()
-		{
-			if (Instance == this)
-				Instance = null;
-		}
-
 		public void InitProcessors()
 		{
 			ProcessorEnvironment.GameBoard = new DiscoGameBoard();
@@ -112,8 +106,10 @@ namespace DiscoCapture
 
 		public void FillCameraMatrix()
 		{
-			// TEMP(capture): Core.flip pending in the OpenCV stand-in
-			DeviceCameraController.PreviewMatrix.copyTo(CameraMat);
+			if (ProcessorEnvironment.FlipCamera)
+				Core.flip(DeviceCameraController.PreviewMatrix, CameraMat, -1);
+			else
+				DeviceCameraController.PreviewMatrix.copyTo(CameraMat);
 
 			if (shouldProcess)
 				ProcessFrame();
