@@ -12,7 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The scenes of issue 12; each prints what its job produced.
+/// The remaining scenes; each prints what its job produced.
 /// </summary>
 static class MiscScenes
 {

@@ -47,14 +47,11 @@ scenes:
 		string[] rest = args.Length > 0 ? args[1..] : args;
 		switch (scene)
 		{
-			// scenes: add `case "name": return NameScene.Run(rest);` lines here
-			// ui (issues 9 and 11)
 			case "pickers": return PickersScene.Run(rest);
 			case "popup": return PopupScenes.Popup(rest);
 			case "backdoor": return PopupScenes.BackDoor(rest);
 			case "syncguest": return PopupScenes.SyncGuest(rest);
 			case "sizzle": return PopupScenes.Sizzle(rest);
-			// icon (issues 10 and 12)
 			case "icons": return IconScene.Run(rest);
 			case "background": return MiscScenes.Background(rest);
 			case "burst": return MiscScenes.Burst(rest);
@@ -64,17 +61,14 @@ scenes:
 			case "visualizer": return MiscScenes.Visualizer(rest);
 			case "debugwindow": return MiscScenes.DebugWindow(rest);
 			case "palette": return MiscScenes.Palette(rest);
-			// projects (issue 8)
 			case "projects": return ProjectsScene.Run(rest);
 			case "brains": return ProjectsScene.Brains(rest);
 			case "thread": return ProjectsScene.Threads(rest);
-			// data (issue 7)
 			case "s3": return CaptureDataScenes.S3(rest);
 			case "download": return CaptureDataScenes.Download(rest);
 			case "analyze": return CaptureDataScenes.Analyze(rest);
 			case "label": return CaptureDataScenes.Label(rest);
 			case "curves": return CaptureDataScenes.Curves(rest);
-			// capture (issue 6)
 			case "capture": return CaptureScene.Run(rest);
 			default:
 				Console.WriteLine(Usage);

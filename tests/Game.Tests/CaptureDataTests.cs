@@ -15,7 +15,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Capture data (issue 7) against the S3 utility stand-in, started in-process on a free port.
+/// Capture data against the S3 utility stand-in, started in-process on a free port.
 /// </summary>
 [Collection("Engine")]
 public class CaptureDataTests : IDisposable
