@@ -91,7 +91,7 @@ public class AssetManager : MonoBehaviour {
 	}
 
 	void Update() {
-		if (templatesLoaded || _jobs.Count == 0 || !_jobs[_currentJob].Update()) {
+		if (templatesLoaded || !_jobs[_currentJob].Update()) {
 			return;
 		}
 		_currentJob++;
@@ -99,15 +99,6 @@ public class AssetManager : MonoBehaviour {
 			_jobs[_currentJob].Start();
 		} else {
 			templatesLoaded = true;
-		}
-	}
-
-	void OnDestroy() {
-		if (!templatesLoaded && _jobs.Count > 0) {
-			_jobs[_currentJob].Abort();
-		}
-		if (instance == this) {
-			instance = null;
 		}
 	}
 

@@ -54,13 +54,10 @@ public class BloxelBoard : BloxelProject {
 	}
 
 	/// <summary>
-	/// Fills colors (169, reallocated if it is not) in texture order, row by row from the bottom.
+	/// Fills colors (169) in texture order, row by row from the bottom.
 	/// Blank cells are clear when clearBlanks is set, else the board colour.
 	/// </summary>
 	public void GetColorsNonAlloc(ref Color[] colors, bool clearBlanks) {
-		if (colors == null || colors.Length != 169) {
-			colors = new Color[169];
-		}
 		for (int r = 0; r < 13; r++) {
 			for (int c = 0; c < 13; c++) {
 				BlockColor color = blockColors[c, r];

@@ -32,7 +32,6 @@ namespace VoxelEngine
 		{
 			string path = PathFor(fileName, ".json");
 			isNewFile = !File.Exists(path);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			File.WriteAllText(path, JsonConvert.SerializeObject(this));
 		}
 

@@ -14,10 +14,7 @@ public class InfinityWallCamera : MonoBehaviour
 
 	void Awake()
 	{
-		if (instance == null)
-		{
-			instance = this;
-		}
+		instance = this;
 	}
 
 	public Tweener Blur(RawImage overlay)

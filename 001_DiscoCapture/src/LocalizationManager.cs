@@ -1,26 +1,18 @@
-using System.Collections.Generic;
-
 /// <summary>
-/// Texts in the user's language by key; a key with no text gives the caller's default text.
+/// Texts in the user's language by key. There are no translations here, so every key gives the
+/// caller's default text.
 /// </summary>
 public class LocalizationManager
 {
-	static LocalizationManager _instance;
-
-	public Dictionary<string, string> localizedText = new Dictionary<string, string>();
+	static readonly LocalizationManager _instance = new LocalizationManager();
 
 	public static LocalizationManager getInstance()
 	{
-		if (_instance == null)
-		{
-			_instance = new LocalizationManager();
-		}
 		return _instance;
 	}
 
 	public string getLocalizedText(string key, string defaultText)
 	{
-		string text;
-		return localizedText.TryGetValue(key, out text) ? text : defaultText;
+		return defaultText;
 	}
 }

@@ -1,16 +1,9 @@
 namespace BloxelCreator
 {
 	/// <summary>
-	/// The kinds of saved project, one per Bloxel project class.
+	/// The kind of a project picker; UIProjectPicker only declares a field of this type.
 	/// </summary>
 	public enum ProjectType
 	{
-		Board,
-		Animation,
-		MegaBoard,
-		Character,
-		Brain,
-		Level,
-		Game
 	}
 }

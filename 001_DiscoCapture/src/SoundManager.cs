@@ -16,10 +16,7 @@ public class SoundManager : MonoBehaviour
 
 	void Awake()
 	{
-		if (instance == null)
-		{
-			instance = this;
-		}
+		instance = this;
 	}
 
 	public void PlaySound(AudioClip clip)

@@ -11,37 +11,24 @@ public class ThreadedJob {
 	private readonly object _handle = new object();
 	private bool _isDone;
 	private bool _finished;
-	private bool _aborted;
-	private Thread _thread;
 
 	public bool IsDone {
 		get { lock (_handle) { return _isDone; } }
 		set { lock (_handle) { _isDone = value; } }
 	}
 
-	public virtual void Start() {
-		IsDone = false;
-		_finished = false;
-		_aborted = false;
-		_thread = new Thread(Run);
-		_thread.IsBackground = true;
-		_thread.Start();
-	}
-
-	/// <summary>
-	/// A running thread cannot be stopped from outside, so an aborted job is left to end on its own
-	/// and its OnFinished never runs.
-	/// </summary>
-	public virtual void Abort() {
-		_aborted = true;
+	public void Start() {
+		Thread thread = new Thread(Run);
+		thread.IsBackground = true;
+		thread.Start();
 	}
 
 	protected virtual void ThreadFunction() { }
 
 	protected virtual void OnFinished() { }
 
-	public virtual bool Update() {
-		if (_aborted || !IsDone) {
+	public bool Update() {
+		if (!IsDone) {
 			return false;
 		}
 		if (!_finished) {

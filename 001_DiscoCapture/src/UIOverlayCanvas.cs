@@ -9,10 +9,7 @@ public class UIOverlayCanvas : MonoBehaviour
 
 	void Awake()
 	{
-		if (instance == null)
-		{
-			instance = this;
-		}
+		instance = this;
 	}
 
 	/// <summary>

@@ -9,9 +9,6 @@ public class UIOverlayNavMenu : MonoBehaviour
 
 	void Awake()
 	{
-		if (instance == null)
-		{
-			instance = this;
-		}
+		instance = this;
 	}
 }

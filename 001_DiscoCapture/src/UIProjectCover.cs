@@ -8,7 +8,7 @@ public class UIProjectCover : MonoBehaviour
 {
 	public RawImage uiRawImage;
 	public Texture2D texture;
-	Color[] _blockColors;
+	Color[] _blockColors = new Color[169];
 
 	public void Init(BloxelProject project, CoverStyle style)
 	{

@@ -11,10 +11,7 @@ public abstract class UIScrollTipController : MonoBehaviour
 
 	public void Awake()
 	{
-		if (enhancedScroller == null)
-		{
-			enhancedScroller = GetComponent<EnhancedScroller>();
-		}
+		enhancedScroller = GetComponent<EnhancedScroller>();
 	}
 
 	public abstract void Init();

@@ -17,7 +17,6 @@ namespace DG.Tweening
 		internal Ease ease = Ease.OutQuad;
 		internal TweenCallback onComplete;
 		internal bool inSequence;
-		internal bool killed;
 
 		// Moves the tween on by dt seconds; returns the time left over once it has completed, else -1.
 		internal abstract float Advance(float dt);
@@ -134,23 +133,12 @@ namespace DG.Tweening
 		static bool Step(Tween tween)
 		{
 			// A tween whose target was destroyed is killed, and so is one handed to a sequence.
-			if (tween.killed || tween.inSequence || (tween.target is UnityEngine.Object o && o == null) || tween.Advance(Time.deltaTime) >= 0)
+			if (tween.inSequence || (tween.target is UnityEngine.Object o && o == null) || tween.Advance(Time.deltaTime) >= 0)
 			{
 				playing.Remove(tween);
 				return false;
 			}
 			return true;
-		}
-
-		internal static int Kill(object target)
-		{
-			List<Tween> found = playing.FindAll(t => t.target == target);
-			foreach (Tween tween in found)
-			{
-				tween.killed = true;
-				playing.Remove(tween);
-			}
-			return found.Count;
 		}
 
 		internal static void Clear()

@@ -1,5 +1,5 @@
 // Stand-in for DOTween's shortcut calls (DG.Tweening: transform scale/rotate/punch, the UI module's
-// DOColor, the TextMesh Pro module's DOFade, DOKill): each makes a tween on its target.
+// DOColor, the TextMesh Pro module's DOFade): each makes a tween on its target.
 using System;
 using TMPro;
 using UnityEngine;
@@ -55,12 +55,6 @@ namespace DG.Tweening
 				color.a = Lerp(from, endValue, t);
 				target.color = color;
 			});
-		}
-
-		// Stops the target's tweens without completing them; returns how many.
-		public static int DOKill(this Component target)
-		{
-			return DOTween.Kill(target);
 		}
 
 		static float Lerp(float a, float b, float t)

@@ -1,19 +1,17 @@
-// Stand-in for the Unity engine API: coroutines and what they yield (YieldInstruction, Coroutine,
-// WaitForSeconds, WaitForEndOfFrame, CustomYieldInstruction).
+// Stand-in for the Unity engine API: coroutines and what they yield (Coroutine, WaitForSeconds,
+// WaitForEndOfFrame, CustomYieldInstruction).
 using System;
 using System.Collections;
 
 namespace UnityEngine
 {
-	public class YieldInstruction { }
-
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForEndOfFrame { }
 
 	// Yielded, it is stepped as a nested routine: it waits while keepWaiting is true.
 	public abstract class CustomYieldInstruction : IEnumerator
@@ -24,7 +22,7 @@ namespace UnityEngine
 		public void Reset() { }
 	}
 
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
 		IEnumerator _routine;

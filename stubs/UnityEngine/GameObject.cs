@@ -12,8 +12,6 @@ namespace UnityEngine
 		Transform _transform;
 		internal bool _activeSelf = true;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			this.name = name;

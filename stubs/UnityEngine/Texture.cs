@@ -174,9 +174,6 @@ namespace UnityEngine
 		readonly int _width, _height;
 		public static RenderTexture active { get; set; }
 
-		public RenderTexture(int width, int height, int depth)
-			: this(width, height, depth, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default) { }
-
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 			: this(width, height, depth, format, RenderTextureReadWrite.Default) { }
 
@@ -235,8 +232,6 @@ namespace UnityEngine
 		}
 
 		// Row 0 at the bottom, as the engine gives them.
-		public Color32[] GetPixels32() { return GetPixels32(null); }
-
 		public Color32[] GetPixels32(Color32[] colors)
 		{
 			if (_pixels == null) return colors ?? new Color32[0];

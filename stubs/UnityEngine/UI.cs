@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> _listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { _listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
 		public void Invoke() { foreach (var l in _listeners.ToArray()) l(); }
 	}
 
@@ -30,28 +29,19 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-	// No input module runs here: current stays null unless the host sets one.
-	public class EventSystem : MonoBehaviour
-	{
-		public static EventSystem current { get; set; }
-	}
-
 	// The host fills it in when it plays a pointer event.
 	public class PointerEventData
 	{
-		public PointerEventData() { }
-		public PointerEventData(EventSystem eventSystem) { }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
 	}
 
-	public interface IEventSystemHandler { }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+	public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+	public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+	public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
+	public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
+	public interface IDragHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
 }
 
 namespace UnityEngine.Sprites
@@ -99,7 +89,6 @@ namespace UnityEngine.UI
 	{
 		public class OptionData
 		{
-			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 			public string text { get; set; }
 		}

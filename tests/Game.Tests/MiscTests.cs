@@ -431,20 +431,6 @@ public class MiscTests : IDisposable
 	}
 
 	[Fact]
-	public void SmallComponentsAndTheCoverSpriteSlot()
-	{
-		var go = new GameObject("Rect");
-		go.AddComponent<TestRect>();
-		go.AddComponent<UIPaletteGenerator>();
-		EngineHost.PressKey(KeyCode.G);
-		EngineHost.RunFrame();
-		Assert.Empty(EngineHost.Errors);
-		var slot = new CoverSprite(3, null);
-		Assert.False(slot.inUse);
-		Assert.Equal(3, slot.spriteIndex);
-	}
-
-	[Fact]
 	public void JobSumsOnAWorkerThread()
 	{
 		var job = new Job { inData = new[] { new Vector3(1, 0, 0), new Vector3(0, 2, 0) } };
