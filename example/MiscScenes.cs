@@ -55,8 +55,9 @@ static class MiscScenes
 		foreach (var tile in level.backgroundTiles)
 		{
 			background.SetPixelsAtLocation(tile.Value, new GridLocation(12, 12));
+			string set = Px(t, 156, 156);
 			background.ErasePixelsAtLocation(tile.Key);
-			Console.WriteLine("set at 12,12: " + Px(t, 156, 156) + ", erased " + tile.Key + ": " + Px(t, tile.Key.c * 13, tile.Key.r * 13));
+			Console.WriteLine("set at 12,12: " + set + ", erased " + tile.Key + ": " + Px(t, tile.Key.c * 13, tile.Key.r * 13));
 			break;
 		}
 		background.Despawn();
@@ -235,6 +236,16 @@ static class MiscScenes
 		EngineHost.RunFrame();
 		Console.WriteLine("; clicked, open " + (window != null));
 
+		var managerGo = new GameObject("Processor Debug Manager");
+		managerGo.SetActive(false);
+		var manager = managerGo.AddComponent<ProcessorDebugManager>();
+		manager.uiButtonCreate = Add<Button>("Create");
+		managerGo.SetActive(true);
+		var first = Add<ClassifierDebugManager>("Classifier Debug");
+		var second = Add<ClassifierDebugManager>("Classifier Debug 2");
+		EngineHost.RunFrame();
+		Console.WriteLine("processor debug manager woken: destroyed " + (manager == null) + ", create button destroyed " + (manager.uiButtonCreate == null)
+			+ "; classifier debug managers: first kept " + (ClassifierDebugManager.Instance == first && first != null) + ", second destroyed " + (second == null));
 		return 0;
 	}
 
