@@ -26,7 +26,7 @@ public static class CaptureScene
 		string temp = Path.Combine(Path.GetTempPath(), "capture-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(temp);
 		EngineHost.Reset();
-		EngineHost.SetPaths(temp, AssetsPath());
+		EngineHost.SetPaths(temp, Scene.AssetsPath);
 		EngineHost.SetCameraImages(images);
 		ProcessorEnvironment.DetectionType = edge ? ProcessorEnvironment.Type.Edge : ProcessorEnvironment.Type.Grid;
 
@@ -73,13 +73,5 @@ public static class CaptureScene
 			sb.Append('\n');
 		}
 		return sb.ToString();
-	}
-
-	static string AssetsPath()
-	{
-		string dir = Directory.GetCurrentDirectory();
-		while (dir != null && !Directory.Exists(Path.Combine(dir, "001_DiscoCapture", "Assets")))
-			dir = Path.GetDirectoryName(dir);
-		return Path.Combine(dir ?? ".", "001_DiscoCapture", "Assets");
 	}
 }

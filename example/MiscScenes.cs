@@ -162,10 +162,7 @@ static class MiscScenes
 	public static int Visualizer(string[] args)
 	{
 		EngineHost.Reset();
-		string assets = Directory.GetCurrentDirectory();
-		while (assets != null && !Directory.Exists(Path.Combine(assets, "001_DiscoCapture", "Assets")))
-			assets = Path.GetDirectoryName(assets);
-		EngineHost.SetPaths(Path.GetTempPath(), Path.Combine(assets ?? ".", "001_DiscoCapture", "Assets"));
+		EngineHost.SetPaths(Path.GetTempPath(), Scene.AssetsPath);
 		EngineHost.SetCameraImages(Path.GetFullPath(args[0]));
 		var capture = new GameObject("Capture");
 		capture.SetActive(false);

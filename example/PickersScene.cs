@@ -16,7 +16,7 @@ public static class PickersScene
 	{
 		if (args.Length < 1) { Console.WriteLine("usage: pickers <persistent folder>"); return 1; }
 		EngineHost.Reset();
-		EngineHost.SetPaths(Path.GetFullPath(args[0]), AssetsPath());
+		EngineHost.SetPaths(Path.GetFullPath(args[0]), Scene.AssetsPath);
 
 		new GameObject("AssetManager").AddComponent<AssetManager>();
 		new GameObject("CaptureController").AddComponent<CaptureController>();
@@ -146,13 +146,5 @@ public static class PickersScene
 		cell.uiInteractable = cell.GetComponent<UIInteractable>();
 		cell.uiImageLogo = PopupScenes.Child<Image>(cell.gameObject, "Logo");
 		return cell;
-	}
-
-	static string AssetsPath()
-	{
-		string dir = AppContext.BaseDirectory;
-		while (dir != null && !Directory.Exists(Path.Combine(dir, "001_DiscoCapture", "Assets")))
-			dir = Path.GetDirectoryName(dir);
-		return Path.Combine(dir ?? ".", "001_DiscoCapture", "Assets");
 	}
 }

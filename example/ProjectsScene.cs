@@ -15,7 +15,7 @@ static class ProjectsScene
 	{
 		if (args.Length < 1) { Console.WriteLine("usage: projects <persistent folder>"); return 1; }
 		EngineHost.Reset();
-		EngineHost.SetPaths(Path.GetFullPath(args[0]), AssetsPath());
+		EngineHost.SetPaths(Path.GetFullPath(args[0]), Scene.AssetsPath);
 		Dictionary<string, string> before = Snapshot(args[0]);
 
 		GameObject go = new GameObject("AssetManager");
@@ -49,7 +49,7 @@ static class ProjectsScene
 	{
 		if (args.Length < 1) { Console.WriteLine("usage: brains <persistent folder>"); return 1; }
 		EngineHost.Reset();
-		EngineHost.SetPaths(Path.GetFullPath(args[0]), AssetsPath());
+		EngineHost.SetPaths(Path.GetFullPath(args[0]), Scene.AssetsPath);
 		BatchBrainJob job = new BatchBrainJob();
 		job.OnComplete += (pool, tags) => {
 			Print("brainPool", pool);
@@ -97,13 +97,5 @@ static class ProjectsScene
 			foreach (string dir in Directory.GetDirectories(kind))
 				dirs[Path.GetRelativePath(root, dir)] = string.Join("\n", Directory.GetFiles(dir).OrderBy(f => f).Select(File.ReadAllText));
 		return dirs;
-	}
-
-	static string AssetsPath()
-	{
-		string dir = Directory.GetCurrentDirectory();
-		while (dir != null && !Directory.Exists(Path.Combine(dir, "001_DiscoCapture", "Assets")))
-			dir = Path.GetDirectoryName(dir);
-		return Path.Combine(dir ?? ".", "001_DiscoCapture", "Assets");
 	}
 }

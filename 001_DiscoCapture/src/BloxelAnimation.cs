@@ -23,16 +23,10 @@ public class BloxelAnimation : BloxelProject {
 	BloxelAnimation() {
 	}
 
-	/// <summary>
-	/// Reads a saved animation; a file without an ID gets a new one only when generateID is set.
-	/// </summary>
-	public BloxelAnimation(JsonTextReader reader, bool generateID) {
-		Populate(reader);
-		InitID(generateID);
+	public BloxelAnimation(JsonTextReader reader, bool generateID) : base(reader, generateID) {
 	}
 
-	public BloxelAnimation(string json, DataSource source) {
-		Populate(json);
+	public BloxelAnimation(string json, DataSource source) : base(json) {
 	}
 
 	public static DirectoryInfo[] GetSavedDirectories() {

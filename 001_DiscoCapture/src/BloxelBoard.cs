@@ -41,12 +41,10 @@ public class BloxelBoard : BloxelProject {
 		InitID(generateID);
 	}
 
-	public BloxelBoard(JsonTextReader reader) {
-		Populate(reader);
+	public BloxelBoard(JsonTextReader reader) : base(reader, false) {
 	}
 
-	public BloxelBoard(string json, DataSource source) {
-		Populate(json);
+	public BloxelBoard(string json, DataSource source) : base(json) {
 	}
 
 	public static DirectoryInfo[] GetSavedBoards() {

@@ -12,8 +12,7 @@ public class BloxelBrain : BloxelProject {
 	protected override string kindDirectory { get { return directory; } }
 	protected override string kindFilename { get { return filename; } }
 
-	public BloxelBrain(JsonTextReader reader) {
-		Populate(reader);
+	public BloxelBrain(JsonTextReader reader) : base(reader, false) {
 	}
 
 	public static DirectoryInfo[] GetSavedBrains() {

@@ -19,12 +19,7 @@ public class BloxelCharacter : BloxelProject {
 		return animations.Values;
 	}
 
-	/// <summary>
-	/// Reads a saved character; a file without an ID gets a new one only when generateID is set.
-	/// </summary>
-	public BloxelCharacter(JsonTextReader reader, bool generateID) {
-		Populate(reader);
-		InitID(generateID);
+	public BloxelCharacter(JsonTextReader reader, bool generateID) : base(reader, generateID) {
 	}
 
 	public static DirectoryInfo[] GetSavedProjects() {

@@ -21,12 +21,7 @@ public class BloxelGame : BloxelProject {
 		}
 	}
 
-	/// <summary>
-	/// Reads a saved game; a file without an ID gets a new one only when generateID is set.
-	/// </summary>
-	public BloxelGame(JsonTextReader reader, bool generateID) {
-		Populate(reader);
-		InitID(generateID);
+	public BloxelGame(JsonTextReader reader, bool generateID) : base(reader, generateID) {
 	}
 
 	public static DirectoryInfo[] GetSavedDirectories() {

@@ -31,12 +31,7 @@ public class BloxelLevel : BloxelProject {
 		InitID(generateID);
 	}
 
-	/// <summary>
-	/// Reads a saved level; a file without an ID gets a new one only when generateID is set.
-	/// </summary>
-	public BloxelLevel(JsonTextReader reader, bool generateID) {
-		Populate(reader);
-		InitID(generateID);
+	public BloxelLevel(JsonTextReader reader, bool generateID) : base(reader, generateID) {
 	}
 
 	public static DirectoryInfo[] GetSavedDirectories() {

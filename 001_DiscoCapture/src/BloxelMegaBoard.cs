@@ -19,12 +19,7 @@ public class BloxelMegaBoard : BloxelProject {
 		return boards.Values;
 	}
 
-	/// <summary>
-	/// Reads a saved mega board; a file without an ID gets a new one only when generateID is set.
-	/// </summary>
-	public BloxelMegaBoard(JsonTextReader reader, bool generateID) {
-		Populate(reader);
-		InitID(generateID);
+	public BloxelMegaBoard(JsonTextReader reader, bool generateID) : base(reader, generateID) {
 	}
 
 	public static DirectoryInfo[] GetSavedProjects() {

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 /// A saved project. Each lives in its own folder, persistentDataPath/&lt;kind&gt;/&lt;ID&gt;, as one
 /// JSON file of its public fields; child projects are kept inside their parent's file.
 /// </summary>
-public class BloxelProject {
+public abstract class BloxelProject {
 
 	public Guid id;
 	public List<string> tags = new List<string>();
@@ -16,8 +16,22 @@ public class BloxelProject {
 	[JsonIgnore]
 	public string projectPath;
 
-	protected virtual string kindDirectory { get { return null; } }
-	protected virtual string kindFilename { get { return null; } }
+	protected abstract string kindDirectory { get; }
+	protected abstract string kindFilename { get; }
+
+	protected BloxelProject() {
+	}
+
+	/// <summary>
+	/// Reads a saved project; a file without an ID gets a new one only when generateID is set.
+	/// </summary>
+	protected BloxelProject(JsonReader reader, bool generateID) {
+		JsonSerializer.CreateDefault().Populate(reader, this);
+		InitID(generateID);
+	}
+
+	protected BloxelProject(string json) : this(new JsonTextReader(new StringReader(json)), false) {
+	}
 
 	/// <summary>
 	/// The projects saved inside this one, which a deep save also saves as projects of their own.
@@ -37,14 +51,6 @@ public class BloxelProject {
 		if (generateID && id == Guid.Empty) {
 			id = Guid.NewGuid();
 		}
-	}
-
-	protected void Populate(JsonReader reader) {
-		JsonSerializer.CreateDefault().Populate(reader, this);
-	}
-
-	protected void Populate(string json) {
-		Populate(new JsonTextReader(new StringReader(json)));
 	}
 
 	/// <summary>

@@ -11,11 +11,7 @@ static class AddonFrameLoop
 	static AddonFrameLoop()
 	{
 		EngineHost.FrameUpdate += Update;
-		EngineHost.Resetting += () =>
-		{
-			jobs.Clear();
-			DG.Tweening.DOTween.Clear();
-		};
+		EngineHost.Resetting += jobs.Clear;
 	}
 
 	// job runs once a frame until it returns false.
@@ -33,8 +29,7 @@ static class AddonFrameLoop
 			try { more = job(); }
 			catch (Exception e)
 			{
-				EngineHost.Errors.Add(e);
-				Console.Error.WriteLine(e);
+				Debug.LogException(e);
 				more = false;
 			}
 			if (!more) jobs.Remove(job);

@@ -113,8 +113,6 @@ namespace DG.Tweening
 
 	public static class DOTween
 	{
-		static readonly List<Tween> playing = new List<Tween>();
-
 		// A new sequence plays on its own, like every tween.
 		public static Sequence Sequence()
 		{
@@ -125,7 +123,6 @@ namespace DG.Tweening
 
 		internal static void Add(Tween tween)
 		{
-			playing.Add(tween);
 			AddonFrameLoop.Add(() => Step(tween));
 		}
 
@@ -133,17 +130,7 @@ namespace DG.Tweening
 		static bool Step(Tween tween)
 		{
 			// A tween whose target was destroyed is killed, and so is one handed to a sequence.
-			if (tween.inSequence || (tween.target is UnityEngine.Object o && o == null) || tween.Advance(Time.deltaTime) >= 0)
-			{
-				playing.Remove(tween);
-				return false;
-			}
-			return true;
-		}
-
-		internal static void Clear()
-		{
-			playing.Clear();
+			return !(tween.inSequence || (tween.target is UnityEngine.Object o && o == null) || tween.Advance(Time.deltaTime) >= 0);
 		}
 	}
 

@@ -60,12 +60,10 @@ namespace OpenCVForUnity
 		public void copyTo(Mat m)
 		{
 			if (m == this) return;
-			byte[] src = buf;
-			int o = offset;
 			m.create(_rows, _cols, _type);
 			int len = _cols * elemSize();
 			for (int r = 0; r < _rows; r++)
-				Buffer.BlockCopy(src, o + r * step, m.buf, m.offset + r * m.step, len);
+				Buffer.BlockCopy(buf, offset + r * step, m.buf, m.offset + r * m.step, len);
 		}
 
 		public void convertTo(Mat m, int rtype)

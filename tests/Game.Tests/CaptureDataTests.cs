@@ -3,8 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using DiscoCapture;
 using DiscoData;
 using ICSharpCode.SharpZipLib.Zip;
@@ -18,9 +16,8 @@ using Xunit;
 /// Capture data against the S3 utility stand-in, started in-process on a free port.
 /// </summary>
 [Collection("Engine")]
-public class CaptureDataTests : IDisposable
+public class CaptureDataTests : EngineTest
 {
-	readonly string temp = Path.Combine(Path.GetTempPath(), "capturedata-tests-" + Guid.NewGuid().ToString("N"));
 	readonly S3UtilityServer server;
 	readonly string s3Data;
 	// DataAnalyzer sets the capture's frame buffer to one frame.
@@ -28,23 +25,21 @@ public class CaptureDataTests : IDisposable
 
 	public CaptureDataTests()
 	{
-		EngineHost.Reset();
-		EngineHost.SetPaths(Path.Combine(temp, "persistent"), Path.Combine(temp, "Assets"));
+		EngineHost.SetPaths(Path.Combine(folder, "persistent"), Path.Combine(folder, "Assets"));
 		EngineHost.SetDeviceModel("Test Phone");
 		s3Data = Application.dataPath + CaptureImageLoader.SavePath;
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Directory.CreateDirectory(s3Data);
-		server = S3UtilityServer.Start(Path.Combine(temp, "server"), 0);
+		server = S3UtilityServer.Start(Path.Combine(folder, "server"), 0);
 		S3Interface.S3UtilityEndpoint = S3Interface.bucketRoot = server.Endpoint;
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
-		EngineHost.Reset();
 		CaptureController.FrameBufferLength = frameBufferLength;
 		CurrentUser.instance = null;
 		server.Stop();
-		Directory.Delete(temp, true);
+		base.Dispose();
 	}
 
 	// a
@@ -194,7 +189,7 @@ public class CaptureDataTests : IDisposable
 	public void Labeller_SavesDraggedCornersAndMarksComplete_AndDeletes()
 	{
 		BlockColor[,] blocks = BoardPhoto.Pattern();
-		byte[] photo = File.ReadAllBytes(BoardPhoto.Write(Path.Combine(temp, "photo.png"), blocks, 1, Scale));
+		byte[] photo = File.ReadAllBytes(BoardPhoto.Write(Path.Combine(folder, "photo.png"), blocks, 1, Scale));
 		SeedCapture("4.jpg.complete", photo, Labelled(blocks, 0));
 		SeedCapture("5.jpg", photo, Labelled(blocks, 12));
 		SeedCapture("6.jpg", photo, null);
@@ -215,9 +210,9 @@ public class CaptureDataTests : IDisposable
 		labeller.uiButtonSaveMetaData.onClick.Invoke();
 		Settle(labeller);
 
-		string folder = Path.Combine(server.Folder, S3UtilityServer.CaptureBucket, "Android", "Test+Phone");
+		string captures = Path.Combine(server.Folder, S3UtilityServer.CaptureBucket, "Android", "Test+Phone");
 		CapturedFrameMetaData saved = new CapturedFrameMetaData();
-		saved.LoadFromDisk(Path.Combine(folder, "5.json"));
+		saved.LoadFromDisk(Path.Combine(captures, "5.json"));
 		Assert.Equal(Labelled(blocks, 0).cornerData, saved.cornerData);
 		Assert.Equal(Labelled(blocks, 0).blockColors, saved.blockColors);
 
@@ -226,7 +221,7 @@ public class CaptureDataTests : IDisposable
 		Settle(labeller);
 		labeller.uiButtonDelete.onClick.Invoke();
 		Settle(labeller);
-		Assert.Equal(new[] { "4.jpg.complete", "4.json", "5.jpg.complete", "5.json" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+		Assert.Equal(new[] { "4.jpg.complete", "4.json", "5.jpg.complete", "5.json" }, Directory.GetFiles(captures).Select(Path.GetFileName).OrderBy(f => f));
 	}
 
 	// g
@@ -301,13 +296,13 @@ public class CaptureDataTests : IDisposable
 
 	ProjectSyncInfo SyncInfo(bool fileExists)
 	{
-		string file = Path.Combine(temp, "board.json");
+		string file = Path.Combine(folder, "board.json");
 		if (fileExists) File.WriteAllText(file, "{\"id\":\"b1\"}");
 		CurrentUser.instance = new CurrentUser { active = true, account = new UserAccount { role = 1, serverID = "u7", userName = "Ada" } };
 		return new ProjectSyncInfo { disk = file, s3 = "u7/boards/b1/board.json" };
 	}
 
-	static S3Interface BuildS3()
+	internal static S3Interface BuildS3()
 	{
 		GameObject badge = new GameObject("BloxelServerInterface");
 		badge.SetActive(false);
@@ -326,7 +321,7 @@ public class CaptureDataTests : IDisposable
 
 	DataAnalyzer BuildAnalyzer()
 	{
-		File.Copy(Path.Combine(RepoAssets(), "StreamingAssets", "ColorData", "LatestColorData.json"), Path.Combine(Application.persistentDataPath, "LatestColorData.json"));
+		File.Copy(Path.Combine(AssetsPath, "StreamingAssets", "ColorData", "LatestColorData.json"), Path.Combine(Application.persistentDataPath, "LatestColorData.json"));
 		BuildS3();
 		new GameObject("CaptureController").AddComponent<CaptureController>();
 		GameObject go = new GameObject("DataAnalyzer");
@@ -440,11 +435,6 @@ public class CaptureDataTests : IDisposable
 		return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 	}
 
-	static string RepoAssets([CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "..", "001_DiscoCapture", "Assets");
-	}
-
 	static void Run(MonoBehaviour host, IEnumerator routine)
 	{
 		bool done = false;
@@ -456,17 +446,5 @@ public class CaptureDataTests : IDisposable
 	{
 		yield return routine;
 		after();
-	}
-
-	// Frames, while the requests go on in real time, until done or the timeout.
-	static bool Wait(Func<bool> done, double seconds = 10)
-	{
-		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done()) {
-			if (DateTime.UtcNow > end) return false;
-			EngineHost.RunFrame();
-			Thread.Sleep(1);
-		}
-		return true;
 	}
 }

@@ -2,46 +2,32 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using DiscoCapture;
 using OpenCVForUnity;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class CaptureTests : IDisposable
+public class CaptureTests : EngineTest
 {
-	readonly string temp = Path.Combine(Path.GetTempPath(), "capture-tests-" + Guid.NewGuid().ToString("N"));
-
 	public CaptureTests()
 	{
-		EngineHost.Reset();
-		Directory.CreateDirectory(temp);
-		EngineHost.SetPaths(temp, AssetsPath());
 		ProcessorEnvironment.FlipCamera = false;
 		CaptureController.FrameBufferLength = 4;
 		ColorClassifierData.Initialize();
 		LoadBundledColorData();
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
-		EngineHost.Reset();
+		base.Dispose();
 		CaptureController.FrameBufferLength = 4;
 		LoadBundledColorData();
-		Directory.Delete(temp, true);
 	}
 
 	static void LoadBundledColorData()
 	{
-		ColorClassifierData.SetServerDataFromJSON(File.ReadAllText(Path.Combine(AssetsPath(), "StreamingAssets", "ColorData", "LatestColorData.json")));
-	}
-
-	static string AssetsPath([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "001_DiscoCapture", "Assets"));
+		ColorClassifierData.SetServerDataFromJSON(File.ReadAllText(Path.Combine(AssetsPath, "StreamingAssets", "ColorData", "LatestColorData.json")));
 	}
 
 	// ---- the job: camera photo in, blocks out ----
@@ -53,7 +39,7 @@ public class CaptureTests : IDisposable
 	{
 		ProcessorEnvironment.DetectionType = detection;
 		BlockColor[,] blocks = BoardPhoto.Pattern();
-		EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(temp, "board.png"), blocks));
+		EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(folder, "board.png"), blocks));
 		GameObject go = new GameObject("Capture");
 		go.SetActive(false);
 		go.AddComponent<DeviceCameraController>();
@@ -76,7 +62,7 @@ public class CaptureTests : IDisposable
 		Assert.InRange(ProcessorEnvironment.BoardCorners[2].y, 395, 405);
 
 		// A frame with no board in it changes nothing.
-		EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(temp, "table.png"), null));
+		EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(folder, "table.png"), null));
 		passes = 0;
 		EngineHost.RunFrames(12);
 		Assert.Equal(0, passes);
@@ -87,32 +73,24 @@ public class CaptureTests : IDisposable
 	[Fact]
 	public void AnAllowedCaptureIsUploadedWithItsCornersAndBlocks()
 	{
-		S3UtilityServer server = S3UtilityServer.Start(Path.Combine(temp, "server"), 0);
+		S3UtilityServer server = S3UtilityServer.Start(Path.Combine(folder, "server"), 0);
 		try {
 			S3Interface.S3UtilityEndpoint = server.Endpoint;
 			S3Interface.Captures = 0;
 			EngineHost.SetDeviceModel("Test Phone");
 			CurrentUser.instance = new CurrentUser { account = new UserAccount { role = 5 } };
-			GameObject badge = new GameObject("BloxelServerInterface");
-			BloxelServerInterface serverInterface = badge.AddComponent<BloxelServerInterface>();
-			serverInterface.env = new GameObject("Env");
-			serverInterface.envText = serverInterface.env.AddComponent<TextMeshProUGUI>();
-			new GameObject("S3Interface").AddComponent<S3Interface>();
+			CaptureDataTests.BuildS3();
 			ProcessorEnvironment.DetectionType = ProcessorEnvironment.Type.Grid;
 			BlockColor[,] blocks = BoardPhoto.Pattern();
-			EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(temp, "board.png"), blocks));
+			EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(folder, "board.png"), blocks));
 			GameObject go = new GameObject("Capture");
 			go.AddComponent<DeviceCameraController>();
 			CaptureController controller = go.AddComponent<CaptureController>();
 			controller.OnCaptureEvent += e => controller.shouldProcess &= e != CaptureEvent.ProcessComplete;
 
-			string folder = Path.Combine(server.Folder, S3UtilityServer.CaptureBucket, "Android", "Test+Phone");
-			DateTime end = DateTime.UtcNow.AddSeconds(20);
-			while (!(Directory.Exists(folder) && Directory.GetFiles(folder, "*.json").Length == 1) && DateTime.UtcNow < end) {
-				EngineHost.RunFrame();
-				Thread.Sleep(1);
-			}
-			CapturedFrameMetaData stored = JsonUtility.FromJson<CapturedFrameMetaData>(File.ReadAllText(Directory.GetFiles(folder, "*.json")[0]));
+			string captures = Path.Combine(server.Folder, S3UtilityServer.CaptureBucket, "Android", "Test+Phone");
+			Assert.True(Wait(() => Directory.Exists(captures) && Directory.GetFiles(captures, "*.json").Length == 1, 20));
+			CapturedFrameMetaData stored = JsonUtility.FromJson<CapturedFrameMetaData>(File.ReadAllText(Directory.GetFiles(captures, "*.json")[0]));
 			CapturedFrameMetaData expected = new CapturedFrameMetaData();
 			expected.SetBlockColors(blocks);
 			Assert.Equal(expected.blockColors, stored.blockColors);
@@ -120,7 +98,7 @@ public class CaptureTests : IDisposable
 			Assert.InRange(stored.cornerData[0], 155, 165);
 			Assert.InRange(stored.cornerData[5], 395, 405);
 			Texture2D photo = new Texture2D(2, 2, TextureFormat.RGB24, false);
-			Assert.True(photo.LoadImage(File.ReadAllBytes(Directory.GetFiles(folder, "*.jpg")[0])));
+			Assert.True(photo.LoadImage(File.ReadAllBytes(Directory.GetFiles(captures, "*.jpg")[0])));
 			Assert.Equal(480, photo.height);
 		}
 		finally {

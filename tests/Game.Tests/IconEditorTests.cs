@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -8,23 +7,9 @@ using VoxelEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class IconEditorTests : IDisposable
+public class IconEditorTests : EngineTest
 {
-	readonly string folder = Path.Combine(Path.GetTempPath(), "icon-tests-" + Guid.NewGuid().ToString("N"));
 	IconEditor editor;
-
-	public IconEditorTests()
-	{
-		EngineHost.Reset();
-		Directory.CreateDirectory(folder);
-		EngineHost.SetPaths(folder, folder);
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		Directory.Delete(folder, true);
-	}
 
 	static T Ui<T>(string name) where T : Component
 	{

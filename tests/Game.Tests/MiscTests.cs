@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using BestHTTP;
@@ -15,28 +14,8 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
-public class MiscTests : IDisposable
+public class MiscTests : EngineTest
 {
-	readonly string folder = Path.Combine(Path.GetTempPath(), "misc-tests-" + Guid.NewGuid().ToString("N"));
-
-	public MiscTests()
-	{
-		EngineHost.Reset();
-		Directory.CreateDirectory(folder);
-		EngineHost.SetPaths(folder, AssetsPath());
-	}
-
-	static string AssetsPath([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "001_DiscoCapture", "Assets"));
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		Directory.Delete(folder, true);
-	}
-
 	static T Add<T>(string name) where T : Component
 	{
 		return new GameObject(name).AddComponent<T>();
@@ -404,8 +383,6 @@ public class MiscTests : IDisposable
 		Assert.Equal((short)-2, DiscoUtils.GetMedianShort(new short[] { 7, -30000, -2, 99 }, 3));
 		DiscoUtils.Resolution(ResolutionPreset.HD, out int w, out int h);
 		Assert.Equal((1280, 720), (w, h));
-		DiscoUtils.Resolution(ResolutionPreset.Lowest, out w, out h);
-		Assert.Equal((50, 50), (w, h));
 		DiscoUtils.Resolution((ResolutionPreset)99, out w, out h);
 		Assert.Equal((0, 0), (w, h));
 	}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using BloxelCreator;
 using DiscoCapture;
@@ -14,29 +13,10 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
-public class PickersTests : IDisposable
+public class PickersTests : EngineTest
 {
-	readonly string folder;
 	ScrollPickerManager manager;
 	UICaptureTemplatePicker templatePicker;
-
-	public PickersTests()
-	{
-		EngineHost.Reset();
-		folder = UiScene.TempFolder();
-		EngineHost.SetPaths(folder, AssetsPath());
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		Directory.Delete(folder, true);
-	}
-
-	static string AssetsPath([CallerFilePath] string source = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "001_DiscoCapture", "Assets"));
-	}
 
 	static T Picker<T>(GameObject parent) where T : Component
 	{
@@ -136,7 +116,7 @@ public class PickersTests : IDisposable
 		BloxelCharacter character = Saved<BloxelCharacter>();
 		character.animations["walk"] = Animation();
 		character.Save(true, true);
-		new BloxelAnimation(File.ReadAllText(AssetsPath() + "/Resources/DefaultCharacter/idle.json"), DataSource.JSONString).Save(false, true);
+		new BloxelAnimation(File.ReadAllText(AssetsPath + "/Resources/DefaultCharacter/idle.json"), DataSource.JSONString).Save(false, true);
 
 		Build();
 		Assert.Equal(new[] { megaPart.ID(), plain.ID() }.OrderBy(id => id), Cells<UIProjectScrollElement>(manager.uiBoardPicker).Select(c => c.bloxelProject.ID()).OrderBy(id => id));

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -33,34 +31,17 @@ static class UiScene
 	{
 		target.OnPointerClick(new PointerEventData());
 	}
-
-	public static string TempFolder()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "ui-tests-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		EngineHost.SetPaths(folder, folder);
-		return folder;
-	}
 }
 
 [Collection("Engine")]
-public class PopupTests : IDisposable
+public class PopupTests : EngineTest
 {
-	readonly string folder;
 	readonly List<string> events = new List<string>();
 
 	public PopupTests()
 	{
-		EngineHost.Reset();
-		folder = UiScene.TempFolder();
 		DeviceManager.isPoopDevice = false;
 		new GameObject("SoundManager").AddComponent<SoundManager>().menuPopup = new AudioClip();
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		Directory.Delete(folder, true);
 	}
 
 	// The board activation popup prefab: a backdrop with an index panel (background, dismiss button, title).

@@ -2,35 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class ProjectsTests : IDisposable
+public class ProjectsTests : EngineTest
 {
-	readonly string folder = Path.Combine(Path.GetTempPath(), "projects-tests-" + Guid.NewGuid().ToString("N"));
-
-	public ProjectsTests()
-	{
-		EngineHost.Reset();
-		Directory.CreateDirectory(folder);
-		EngineHost.SetPaths(folder, AssetsPath());
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		Directory.Delete(folder, true);
-	}
-
-	static string AssetsPath([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "001_DiscoCapture", "Assets"));
-	}
-
 	static T Run<T>(T job) where T : ThreadedJob
 	{
 		job.Start();

@@ -204,7 +204,7 @@ namespace DiscoCapture
 			metaData.deviceName = SystemInfo.deviceModel;
 
 			Texture2D frame = new Texture2D(PreviewWidth, PreviewHeight, TextureFormat.RGB24, false);
-			Utils.matToTexture2D(CameraMat, frame, new Color32[PreviewWidth * PreviewHeight]);
+			Utils.fastMatToTexture2D(CameraMat, frame);
 			int unixTimestamp = (int)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 			StartCoroutine(s3.UploadCaptureScreen(unixTimestamp, frame.EncodeToJPG(), metaData));
 		}
