@@ -152,6 +152,10 @@ public static class CaptureDataScenes
 	public static int Curves(string[] args)
 	{
 		Setup(ref args);
+		if (!File.Exists(Application.persistentDataPath + "/LatestColorData.json")) {
+			Console.WriteLine("No fetched colour data in " + Application.persistentDataPath + " (s3 fetches it)");
+			return 1;
+		}
 		GameObject pointObject = new GameObject("GraphPoint");
 		GraphPoint point = pointObject.AddComponent<GraphPoint>();
 		point.selfTransform = pointObject.transform;
@@ -189,6 +193,10 @@ public static class CaptureDataScenes
 		EngineHost.SetPaths(Path.Combine(work, "persistent"), Path.Combine(work, "Assets"));
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Directory.CreateDirectory(Application.dataPath + CaptureImageLoader.SavePath);
+		// As in a built game, the bundled colour data sits in StreamingAssets beside the fetched copy.
+		string bundled = Path.Combine(Application.streamingAssetsPath, "ColorData");
+		Directory.CreateDirectory(bundled);
+		File.Copy(Path.Combine(Scene.AssetsPath, "StreamingAssets", "ColorData", "LatestColorData.json"), Path.Combine(bundled, "LatestColorData.json"), true);
 		S3Interface.S3UtilityEndpoint = server;
 		S3Interface.bucketRoot = server;
 	}
