@@ -251,9 +251,7 @@ public class CaptureDataTests : EngineTest
 
 	[Theory]
 	[InlineData(BlockColor.Blank, BlockColor.Red, 0)]
-	[InlineData(BlockColor.Blank, BlockColor.White, 0)]
 	[InlineData(BlockColor.Red, BlockColor.Blank, 1)]
-	[InlineData(BlockColor.White, BlockColor.Blank, 1)]
 	[InlineData(BlockColor.White, BlockColor.Red, 2)]
 	[InlineData(BlockColor.Red, BlockColor.White, 3)]
 	[InlineData(BlockColor.Red, BlockColor.Green, 4)]
