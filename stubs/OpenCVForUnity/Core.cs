@@ -18,11 +18,6 @@ namespace OpenCVForUnity
 			Native.ok(Native.cvs_convertScaleAbs(Native.h(src), Native.o(dst, src.rows(), src.cols(), src.type() & ~7)));
 		}
 
-		public static void flip(Mat src, Mat dst, int flipCode)
-		{
-			Native.ok(Native.cvs_flip(Native.h(src), Native.o(dst, src.rows(), src.cols(), src.type()), flipCode));
-		}
-
 		public static void divide(Mat src1, Scalar src2, Mat dst)
 		{
 			Native.ok(Native.cvs_divide(Native.h(src1), src2.val, Native.o(dst, src1.rows(), src1.cols(), src1.type())));

@@ -46,7 +46,6 @@ namespace OpenCVForUnity
 		[DllImport(L)] internal static extern int cvs_convertTo(H s, H d, int rtype);
 		[DllImport(L)] internal static extern int cvs_addWeighted(H a, double alpha, H b, double beta, double gamma, H d);
 		[DllImport(L)] internal static extern int cvs_convertScaleAbs(H s, H d);
-		[DllImport(L)] internal static extern int cvs_flip(H s, H d, int code);
 		[DllImport(L)] internal static extern int cvs_divide(H s, double[] v, H d);
 		[DllImport(L)] internal static extern int cvs_perspectiveTransform(H s, H d, H m);
 		[DllImport(L)] internal static extern int cvs_mean(H s, H mask, double[] r);

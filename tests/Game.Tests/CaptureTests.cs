@@ -21,6 +21,7 @@ public class CaptureTests : EngineTest
 	public override void Dispose()
 	{
 		base.Dispose();
+		ProcessorEnvironment.FlipCamera = false;
 		CaptureController.FrameBufferLength = 4;
 		LoadBundledColorData();
 	}
@@ -71,6 +72,25 @@ public class CaptureTests : EngineTest
 	}
 
 	[Fact]
+	public void AFlippedCameraIsTurnedBackOnce()
+	{
+		ProcessorEnvironment.FlipCamera = true;
+		BlockColor[,] blocks = BoardPhoto.Pattern(), turned = new BlockColor[13, 13];
+		for (int col = 0; col < 13; col++)
+			for (int row = 0; row < 13; row++)
+				turned[12 - col, 12 - row] = blocks[col, row];
+		EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(folder, "turned.png"), turned));
+		GameObject go = new GameObject("Capture");
+		go.AddComponent<DeviceCameraController>();
+		CaptureController controller = go.AddComponent<CaptureController>();
+		bool complete = false;
+		controller.OnCaptureEvent += e => complete |= e == CaptureEvent.ProcessComplete;
+
+		Assert.True(EngineHost.RunUntil(() => complete, 20), string.Join("\n", EngineHost.Errors));
+		Assert.Equal(blocks, controller.capturedBlocks);
+	}
+
+	[Fact]
 	public void AnAllowedCaptureIsUploadedWithItsCornersAndBlocks()
 	{
 		S3UtilityServer server = S3UtilityServer.Start(Path.Combine(folder, "server"), 0);
@@ -111,9 +131,8 @@ public class CaptureTests : EngineTest
 
 	[Theory]
 	[InlineData(80, 70, 200, 3, BlockColor.Blank)]  // darker than the board around it
-	[InlineData(80, 79, 200, 3, BlockColor.Green)]  // within the blank threshold of the board: a block
 	[InlineData(80, 200, 20, 3, BlockColor.White)]  // low saturation
-	[InlineData(80, 200, 40, 6, BlockColor.Pink)]   // else the hue decides
+	[InlineData(80, 79, 40, 6, BlockColor.Pink)]    // within the blank threshold of the board: a block, and the hue decides
 	public void BlankIsTestedFirstThenWhiteThenHue(byte boardAround, byte val, byte sat, int hueIndex, BlockColor expected)
 	{
 		ColorClassifierData.Thresholds = new ThresholdLUT();
@@ -173,7 +192,6 @@ public class CaptureTests : EngineTest
 		Assert.True(BoardUtils.VerifyQuadAndSortCorners(ref quad, ref corners, new Size(640, 480)));
 		quad.fromArray(new[] { expected[2], new OpenCVForUnity.Point(2, 50), expected[3], expected[1] });
 		Assert.False(BoardUtils.VerifyQuadAndSortCorners(ref quad, ref corners, new Size(640, 480)));
-		ProcessorEnvironment.FlipCamera = false;
 	}
 
 	static string Curves(double redAtMin, double redAtMax)

@@ -25,11 +25,6 @@ namespace DiscoCapture
 		public static Scalar Black = new Scalar(0, 0, 0);
 		public static Scalar White = new Scalar(255, 255, 255);
 
-		/// <summary>
-		/// Units added beyond the grid corner for the classifier's warp (DataAnalyzer does the same).
-		/// </summary>
-		public const float GridPad = 6.5f;
-
 		public delegate void HandleCaptureEvent(CaptureEvent captureEvent);
 		public event HandleCaptureEvent OnCaptureEvent;
 
@@ -106,10 +101,8 @@ namespace DiscoCapture
 
 		public void FillCameraMatrix()
 		{
-			if (ProcessorEnvironment.FlipCamera)
-				Core.flip(DeviceCameraController.PreviewMatrix, CameraMat, -1);
-			else
-				DeviceCameraController.PreviewMatrix.copyTo(CameraMat);
+			// A flipped camera is turned back by BoardUtils.SortCorners, which turns the corners.
+			DeviceCameraController.PreviewMatrix.copyTo(CameraMat);
 
 			if (shouldProcess)
 				ProcessFrame();
@@ -147,7 +140,7 @@ namespace DiscoCapture
 
 			DiscoGameBoard board = ProcessorEnvironment.GameBoard;
 			ProcessorEnvironment.GridCornersWithPad = BoardUtils.ExtendCorners(ProcessorEnvironment.BoardCorners,
-				board.centerToGridCorner() + GridPad, board.centerToCorner());
+				board.centerToGridCorner() + board.cubeGutter, board.centerToCorner());
 			for (int i = 0; i < 4; i++) {
 				_cornerArray[2 * i] = ProcessorEnvironment.GridCornersWithPad[i].x;
 				_cornerArray[2 * i + 1] = ProcessorEnvironment.GridCornersWithPad[i].y;

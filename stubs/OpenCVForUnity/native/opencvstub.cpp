@@ -26,7 +26,6 @@ API cvs_setTo(H m, const double* s) { TRY M(m).setTo(S(s)); END }
 API cvs_convertTo(H s, H dh, int rtype) { TRY D(dh); M(s).convertTo(d, rtype); O(dh); END }
 API cvs_addWeighted(H a, double al, H b, double be, double g, H dh) { TRY D(dh); cv::addWeighted(M(a), al, M(b), be, g, d); O(dh); END }
 API cvs_convertScaleAbs(H s, H dh) { TRY D(dh); cv::convertScaleAbs(M(s), d); O(dh); END }
-API cvs_flip(H s, H dh, int code) { TRY D(dh); cv::flip(M(s), d, code); O(dh); END }
 API cvs_divide(H s, const double* v, H dh) { TRY D(dh); cv::divide(M(s), S(v), d); O(dh); END }
 API cvs_perspectiveTransform(H s, H dh, H m) { TRY D(dh); cv::perspectiveTransform(M(s), d, M(m)); O(dh); END }
 API cvs_mean(H s, H mask, double* r) { TRY cv::Scalar m = cv::mean(M(s), M(mask)); for (int i = 0; i < 4; i++) r[i] = m[i]; END }
