@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using DiscoCapture;
 using DiscoData;
 using TMPro;
@@ -49,7 +48,7 @@ public static class CaptureDataScenes
 		CapturedFrameMetaData metaData = new CapturedFrameMetaData { deviceName = SystemInfo.deviceModel };
 		Run(s3, s3.UploadCaptureScreen(now, File.ReadAllBytes(file), metaData));
 		string jsonURL = S3Interface.bucketRoot + "bloxels-capture-results/Android/" + SystemInfo.deviceModel.Replace(' ', '+') + "/" + now + ".json";
-		Wait(() => Listing(s3).Contains(jsonURL));
+		Scene.Wait(() => Listing(s3).Contains(jsonURL));
 		Console.WriteLine("Captures on the server:");
 		foreach (string url in Listing(s3))
 			Console.WriteLine("  " + url);
@@ -77,7 +76,7 @@ public static class CaptureDataScenes
 		analyzer.uiButtonDownloadAll.onClick.Invoke();
 		EngineHost.RunFrame();
 		analyzer.downloadInterstitial.uiButtonDownloadAll.onClick.Invoke();
-		Wait(() => !analyzer.downloadInterstitial.gameObject.activeSelf);
+		Scene.Wait(() => !analyzer.downloadInterstitial.gameObject.activeSelf);
 		Console.WriteLine(analyzer.statusText.text);
 		string[] saved = Directory.GetFiles(Application.dataPath + CaptureImageLoader.SavePath);
 		Array.Sort(saved);
@@ -96,7 +95,7 @@ public static class CaptureDataScenes
 		bool record = Array.IndexOf(args, "--record") >= 0;
 		DataAnalyzer analyzer = BuildAnalyzer();
 		(record ? analyzer.uiButtonAnalyzeAndRecord : analyzer.uiButtonAnalyzeAll).onClick.Invoke();
-		Wait(() => analyzer.statusText.text.StartsWith("Analysis complete"), 120);
+		Scene.Wait(() => analyzer.statusText.text.StartsWith("Analysis complete"), 120);
 		Console.WriteLine(analyzer.statusText.text);
 		int images = Field<int>(analyzer, "totalImages");
 		Console.WriteLine("Images compared: " + images + ", mean error " + (images > 0 ? Field<double>(analyzer, "totalPercentages") / images : 0).ToString("0.00")
@@ -231,23 +230,23 @@ public static class CaptureDataScenes
 		GameObject go = new GameObject("DataAnalyzer");
 		go.SetActive(false);
 		DataAnalyzer analyzer = go.AddComponent<DataAnalyzer>();
-		analyzer.uiButtonDownloadAll = NewUI<Button>("DownloadAll");
-		analyzer.uiButtonAnalyzeAll = NewUI<Button>("AnalyzeAll");
-		analyzer.uiButtonAnalyzeAndRecord = NewUI<Button>("AnalyzeAndRecord");
-		analyzer.statusText = NewUI<Text>("Status");
+		analyzer.uiButtonDownloadAll = Scene.Add<Button>("DownloadAll");
+		analyzer.uiButtonAnalyzeAll = Scene.Add<Button>("AnalyzeAll");
+		analyzer.uiButtonAnalyzeAndRecord = Scene.Add<Button>("AnalyzeAndRecord");
+		analyzer.statusText = Scene.Add<Text>("Status");
 		analyzer.imageLoader = go.AddComponent<CaptureImageLoader>();
 		GameObject popup = new GameObject("DownloadInterstitial");
 		popup.SetActive(false);
 		analyzer.downloadInterstitial = popup.AddComponent<S3DownloadInterstitial>();
-		analyzer.downloadInterstitial.uiButtonDownloadAll = NewUI<Button>("Download");
-		analyzer.downloadInterstitial.uiButtonCancel = NewUI<Button>("Cancel");
+		analyzer.downloadInterstitial.uiButtonDownloadAll = Scene.Add<Button>("Download");
+		analyzer.downloadInterstitial.uiButtonCancel = Scene.Add<Button>("Cancel");
 		analyzer.visualizer = new GameObject("PixelDataVisualizer").AddComponent<PixelDataVisualizer>();
 		for (int i = 0; i < PixelDataVisualizer.ChannelCount; i++) {
-			analyzer.visualizer.channelDisplays[i] = NewUI<RawImage>("Channel" + i);
-			analyzer.visualizer.channelButtons[i] = NewUI<Button>("ChannelButton" + i);
+			analyzer.visualizer.channelDisplays[i] = Scene.Add<RawImage>("Channel" + i);
+			analyzer.visualizer.channelButtons[i] = Scene.Add<Button>("ChannelButton" + i);
 		}
 		go.SetActive(true);
-		Wait(() => analyzer.URLs != null);
+		Scene.Wait(() => analyzer.URLs != null);
 		return analyzer;
 	}
 
@@ -263,25 +262,25 @@ public static class CaptureDataScenes
 		ChoosyCornerController labeller = go.AddComponent<ChoosyCornerController>();
 		labeller.cornerCamera = new GameObject("CornerCamera").AddComponent<Camera>();
 		labeller.canvas = new GameObject("Canvas").AddComponent<Canvas>();
-		labeller.displayImage = NewUI<RawImage>("Display");
-		labeller.perspectiveCorrectedDisplayImage = NewUI<RawImage>("Warp");
+		labeller.displayImage = Scene.Add<RawImage>("Display");
+		labeller.perspectiveCorrectedDisplayImage = Scene.Add<RawImage>("Warp");
 		labeller.corners = new RectTransform[4];
 		labeller.cornerZoomDisplays = new RawImage[4];
 		for (int i = 0; i < 4; i++) {
-			labeller.corners[i] = NewUI<RawImage>("Corner" + i).rectTransform;
+			labeller.corners[i] = Scene.Add<RawImage>("Corner" + i).rectTransform;
 			labeller.corners[i].SetParent(labeller.displayImage.transform, false);
 			labeller.corners[i].gameObject.AddComponent<BoardCorner>();
-			labeller.cornerZoomDisplays[i] = NewUI<RawImage>("Zoom" + i);
+			labeller.cornerZoomDisplays[i] = Scene.Add<RawImage>("Zoom" + i);
 			labeller.cornerZoomDisplays[i].rectTransform.sizeDelta = new Vector2(256, 256);
 			labeller.cornerZoomDisplays[i].gameObject.AddComponent<CornerZoomDisplay>().cornerIndex = i;
 		}
-		labeller.blockColorDisplay = NewUI<Image>("BlockDisplay").rectTransform;
+		labeller.blockColorDisplay = Scene.Add<Image>("BlockDisplay").rectTransform;
 		labeller.blockColorDisplay.gameObject.AddComponent<CanvasGroup>();
-		labeller.gameBoardBlockPrefab = NewUI<Image>("Block").rectTransform;
-		labeller.uiButtonResetCorners = NewUI<Button>("Reset");
-		labeller.uiButtonSaveMetaData = NewUI<Button>("Save");
-		labeller.uiButtonDelete = NewUI<Button>("Delete");
-		labeller.uiButtonToggleBlockDisplay = NewUI<Button>("Toggle");
+		labeller.gameBoardBlockPrefab = Scene.Add<Image>("Block").rectTransform;
+		labeller.uiButtonResetCorners = Scene.Add<Button>("Reset");
+		labeller.uiButtonSaveMetaData = Scene.Add<Button>("Save");
+		labeller.uiButtonDelete = Scene.Add<Button>("Delete");
+		labeller.uiButtonToggleBlockDisplay = Scene.Add<Button>("Toggle");
 		labeller.loadingOverlay = new GameObject("Loading");
 		labeller.savingOverlay = new GameObject("Saving");
 		labeller.savingOverlay.SetActive(false);
@@ -323,7 +322,7 @@ public static class CaptureDataScenes
 	public static void Settle(ChoosyCornerController labeller)
 	{
 		int quiet = 0;
-		Wait(() => {
+		Scene.Wait(() => {
 			quiet = labeller.loadingOverlay.activeSelf || labeller.savingOverlay.activeSelf ? 0 : quiet + 1;
 			return quiet > 100;
 		});
@@ -355,11 +354,6 @@ public static class CaptureDataScenes
 		}
 	}
 
-	static T NewUI<T>(string name) where T : Component
-	{
-		return new GameObject(name).AddComponent<T>();
-	}
-
 	static T Field<T>(object target, string name)
 	{
 		return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
@@ -379,26 +373,12 @@ public static class CaptureDataScenes
 	{
 		bool done = false;
 		host.StartCoroutine(Then(routine, () => done = true));
-		Wait(() => done);
+		Scene.Wait(() => done);
 	}
 
 	static IEnumerator Then(IEnumerator routine, Action after)
 	{
 		yield return routine;
 		after();
-	}
-
-	/// <summary>
-	/// Runs frames, with the requests on the network going on in real time, until done or timeout.
-	/// </summary>
-	public static bool Wait(Func<bool> done, double seconds = 10)
-	{
-		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done()) {
-			if (DateTime.UtcNow > end) return false;
-			EngineHost.RunFrame();
-			Thread.Sleep(1);
-		}
-		return true;
 	}
 }

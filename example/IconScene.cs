@@ -38,8 +38,6 @@ static class IconScene
 		return 0;
 	}
 
-	static T Add<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
-
 	static IconEditor Build(string persistentFolder)
 	{
 		EngineHost.Reset();
@@ -67,18 +65,18 @@ static class IconScene
 		var editor = go.AddComponent<IconEditor>();
 		editor.renderTextureSize = 64; // the render stand-in draws nothing: keep its target small
 		editor.gridLinePrefab = linePrefab;
-		editor.gridLinesContainer = Add<RectTransform>("Grid Lines").gameObject;
+		editor.gridLinesContainer = Scene.Add<RectTransform>("Grid Lines").gameObject;
 		editor.gridLineColor = new Color(0.5f, 0.5f, 0.5f, 1f);
-		editor.previewImage = Add<RawImage>("Preview");
-		editor.uiDropdown = Add<Dropdown>("Icon Dropdown");
-		editor.uiDropdown.captionText = Add<Text>("Label");
-		editor.loadButton = Add<Button>("Load");
-		editor.fileNameField = Add<InputField>("File Name");
-		editor.exportButton = Add<Button>("Save");
-		editor.clearButton = Add<Button>("Clear");
-		editor.uiButtonUndo = Add<Button>("Undo");
-		editor.uiCamera = Add<Camera>("UI Camera");
-		editor.iconCamera = Add<Camera>("Icon Camera");
+		editor.previewImage = Scene.Add<RawImage>("Preview");
+		editor.uiDropdown = Scene.Add<Dropdown>("Icon Dropdown");
+		editor.uiDropdown.captionText = Scene.Add<Text>("Label");
+		editor.loadButton = Scene.Add<Button>("Load");
+		editor.fileNameField = Scene.Add<InputField>("File Name");
+		editor.exportButton = Scene.Add<Button>("Save");
+		editor.clearButton = Scene.Add<Button>("Clear");
+		editor.uiButtonUndo = Scene.Add<Button>("Undo");
+		editor.uiCamera = Scene.Add<Camera>("UI Camera");
+		editor.iconCamera = Scene.Add<Camera>("Icon Camera");
 		editor.iconCamera.gameObject.AddComponent<IconCamera2>();
 		go.SetActive(true);
 		EngineHost.RunFrame();

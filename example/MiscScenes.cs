@@ -22,8 +22,6 @@ static class MiscScenes
 		return "(" + x + "," + y + ")=" + c.r + "," + c.g + "," + c.b + "," + c.a;
 	}
 
-	static T Add<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
-
 	// `background [c,r=Colour ...]`: each tile a board with one block of the colour at its (0,0).
 	public static int Background(string[] args)
 	{
@@ -69,7 +67,7 @@ static class MiscScenes
 	public static int Burst(string[] args)
 	{
 		EngineHost.Reset();
-		var sound = Add<SoundManager>("Sound Manager");
+		var sound = Scene.Add<SoundManager>("Sound Manager");
 		sound.endInvincibilitySFX = new AudioClip { name = "endInvincibility" };
 		var go = new GameObject("Invincibility Burst");
 		go.SetActive(false);
@@ -114,8 +112,8 @@ static class MiscScenes
 	{
 		EngineHost.Reset();
 		EngineHost.SetPlatform(Enum.Parse<RuntimePlatform>(args[0]));
-		var first = Add<iOSNativeInterface>("Native Interface");
-		var second = Add<iOSNativeInterface>("Native Interface 2");
+		var first = Scene.Add<iOSNativeInterface>("Native Interface");
+		var second = Scene.Add<iOSNativeInterface>("Native Interface 2");
 		EngineHost.RunFrame();
 		Console.WriteLine("instance is the first: " + (iOSNativeInterface.instance == first) + ", second destroyed: " + (second == null));
 		string[] states = { "closed", "open", "playing", "paused", "stopped" };
@@ -151,8 +149,8 @@ static class MiscScenes
 				return line;
 			}
 		});
-		Add<HttpSceneController>("Http Scene");
-		bool done = EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return received.IsCompleted; }, 3000);
+		Scene.Add<HttpSceneController>("Http Scene");
+		bool done = Scene.Wait(() => received.IsCompleted);
 		listener.Stop();
 		Console.WriteLine(done ? "the local listener received: " + received.Result : "no request reached the listener");
 		return done ? 0 : 1;
@@ -164,11 +162,7 @@ static class MiscScenes
 		EngineHost.Reset();
 		EngineHost.SetPaths(Path.GetTempPath(), Scene.AssetsPath);
 		EngineHost.SetCameraImages(Path.GetFullPath(args[0]));
-		var capture = new GameObject("Capture");
-		capture.SetActive(false);
-		capture.AddComponent<DeviceCameraController>();
-		var controller = capture.AddComponent<CaptureController>();
-		capture.SetActive(true);
+		var controller = CaptureScene.Build();
 		bool complete = false;
 		controller.OnCaptureEvent += e => complete |= e == CaptureEvent.ProcessComplete;
 		if (!EngineHost.RunUntil(() => complete, 40))
@@ -208,9 +202,9 @@ static class MiscScenes
 		go.SetActive(false);
 		go.AddComponent<RectTransform>();
 		var window = go.AddComponent<ProcessorDebugWindow>();
-		window.uiDisplayImage = Add<RawImage>("Display");
-		window.uiDropdown = Add<Dropdown>("Op");
-		(window.uiButtonAdd, window.uiButtonSubtract) = (Add<Button>("Add"), Add<Button>("Subtract"));
+		window.uiDisplayImage = Scene.Add<RawImage>("Display");
+		window.uiDropdown = Scene.Add<Dropdown>("Op");
+		(window.uiButtonAdd, window.uiButtonSubtract) = (Scene.Add<Button>("Add"), Scene.Add<Button>("Subtract"));
 		go.SetActive(true);
 		EngineHost.RunFrame();
 
@@ -236,10 +230,10 @@ static class MiscScenes
 		var managerGo = new GameObject("Processor Debug Manager");
 		managerGo.SetActive(false);
 		var manager = managerGo.AddComponent<ProcessorDebugManager>();
-		manager.uiButtonCreate = Add<Button>("Create");
+		manager.uiButtonCreate = Scene.Add<Button>("Create");
 		managerGo.SetActive(true);
-		var first = Add<ClassifierDebugManager>("Classifier Debug");
-		var second = Add<ClassifierDebugManager>("Classifier Debug 2");
+		var first = Scene.Add<ClassifierDebugManager>("Classifier Debug");
+		var second = Scene.Add<ClassifierDebugManager>("Classifier Debug 2");
 		EngineHost.RunFrame();
 		Console.WriteLine("processor debug manager woken: destroyed " + (manager == null) + ", create button destroyed " + (manager.uiButtonCreate == null)
 			+ "; classifier debug managers: first kept " + (ClassifierDebugManager.Instance == first && first != null) + ", second destroyed " + (second == null));
@@ -253,7 +247,7 @@ static class MiscScenes
 		var go = new GameObject("Color Replacement Test");
 		go.SetActive(false);
 		var test = go.AddComponent<ColorReplacementTest>();
-		(test.originalImage, test.colorReplacementImage) = (Add<RawImage>("Original"), Add<RawImage>("Replacement"));
+		(test.originalImage, test.colorReplacementImage) = (Scene.Add<RawImage>("Original"), Scene.Add<RawImage>("Replacement"));
 		int size = int.Parse(args[0]), overflow = int.Parse(args[1]);
 		test.atlasTexture = new Texture2D(size, size, TextureFormat.Alpha8, false);
 		test.atlasOverlfowTexture = new Texture2D(overflow, overflow, TextureFormat.Alpha8, false);

@@ -45,7 +45,7 @@ public static class PickersScene
 			((UIProjectPicker)pickers[name]).OnProjectSelect += p => Console.WriteLine(name + " picker OnProjectSelect: " + Describe(p));
 		manager.uiColorPicker.OnColorSelect += e => Console.WriteLine("color picker OnColorSelect: " + e.paletteColor);
 
-		if (!EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return AssetManager.instance.templatesLoaded; }, 6000)) return 1;
+		if (!Scene.Wait(() => AssetManager.instance.templatesLoaded)) return 1;
 		EngineHost.RunFrames(2);
 		foreach (string name in new[] { "board", "animation", "color" }) Print(name, pickers[name].enhancedScroller);
 

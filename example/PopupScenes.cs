@@ -75,7 +75,6 @@ public static class PopupScenes
 		root.AddComponent<UIPopupMenu>();
 		UIMenuPanel panel = Child<UIMenuPanel>(root, "IndexPanel");
 		panel.isIndex = true;
-		panel.transform.localScale = Vector3.zero;
 		panel.bgTransform = Child<Image>(panel.gameObject, "Background").transform;
 		panel.uiButtonDismiss = Child<UIButton>(panel.gameObject, "DismissButton");
 		panel.uiMenuTitle = Child<UIMenuTitle>(panel.gameObject, "Title");

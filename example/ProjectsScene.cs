@@ -22,8 +22,7 @@ static class ProjectsScene
 		go.SetActive(false);
 		AssetManager am = go.AddComponent<AssetManager>();
 		go.SetActive(true);
-		for (int i = 0; i < 3000 && !am.templatesLoaded; i++) { EngineHost.RunFrame(); Thread.Sleep(5); }
-		if (!am.templatesLoaded) { Console.WriteLine("timed out"); return 1; }
+		if (!Scene.Wait(() => am.templatesLoaded, 15)) { Console.WriteLine("timed out"); return 1; }
 		Console.WriteLine("templatesLoaded after " + Time.frameCount + " frames");
 
 		Print("boardPool", am.boardPool);

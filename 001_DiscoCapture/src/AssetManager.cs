@@ -51,7 +51,7 @@ public class AssetManager : MonoBehaviour {
 			defaultCharacterAnimations[Path.GetFileNameWithoutExtension(file)] = new BloxelAnimation(File.ReadAllText(file), DataSource.JSONString);
 		}
 
-		// The animation and level jobs save new boards, so they run before the board scan.
+		// The animation job saves new boards, so it runs before the board scan.
 		BatchAnimationJob animationJob = new BatchAnimationJob();
 		animationJob.OnComplete += (pool, tags, addedBoards) => {
 			AddAll(animationPool, pool);

@@ -14,7 +14,7 @@ public class ThreadedJob {
 
 	public bool IsDone {
 		get { lock (_handle) { return _isDone; } }
-		set { lock (_handle) { _isDone = value; } }
+		private set { lock (_handle) { _isDone = value; } }
 	}
 
 	public void Start() {

@@ -325,20 +325,20 @@ public class CaptureDataTests : EngineTest
 		GameObject go = new GameObject("DataAnalyzer");
 		go.SetActive(false);
 		DataAnalyzer analyzer = go.AddComponent<DataAnalyzer>();
-		analyzer.uiButtonDownloadAll = UI<Button>();
-		analyzer.uiButtonAnalyzeAll = UI<Button>();
-		analyzer.uiButtonAnalyzeAndRecord = UI<Button>();
-		analyzer.statusText = UI<Text>();
+		analyzer.uiButtonDownloadAll = Add<Button>("Button");
+		analyzer.uiButtonAnalyzeAll = Add<Button>("Button");
+		analyzer.uiButtonAnalyzeAndRecord = Add<Button>("Button");
+		analyzer.statusText = Add<Text>("Text");
 		analyzer.imageLoader = go.AddComponent<CaptureImageLoader>();
 		GameObject popup = new GameObject("DownloadInterstitial");
 		popup.SetActive(false);
 		analyzer.downloadInterstitial = popup.AddComponent<S3DownloadInterstitial>();
-		analyzer.downloadInterstitial.uiButtonDownloadAll = UI<Button>();
-		analyzer.downloadInterstitial.uiButtonCancel = UI<Button>();
+		analyzer.downloadInterstitial.uiButtonDownloadAll = Add<Button>("Button");
+		analyzer.downloadInterstitial.uiButtonCancel = Add<Button>("Button");
 		analyzer.visualizer = new GameObject("PixelDataVisualizer").AddComponent<PixelDataVisualizer>();
 		for (int i = 0; i < PixelDataVisualizer.ChannelCount; i++) {
-			analyzer.visualizer.channelDisplays[i] = UI<RawImage>();
-			analyzer.visualizer.channelButtons[i] = UI<Button>();
+			analyzer.visualizer.channelDisplays[i] = Add<RawImage>("RawImage");
+			analyzer.visualizer.channelButtons[i] = Add<Button>("Button");
 		}
 		go.SetActive(true);
 		Assert.True(Wait(() => analyzer.URLs != null));
@@ -352,24 +352,24 @@ public class CaptureDataTests : EngineTest
 		go.SetActive(false);
 		ChoosyCornerController labeller = go.AddComponent<ChoosyCornerController>();
 		labeller.cornerCamera = new GameObject("CornerCamera").AddComponent<Camera>();
-		labeller.displayImage = UI<RawImage>();
-		labeller.perspectiveCorrectedDisplayImage = UI<RawImage>();
+		labeller.displayImage = Add<RawImage>("RawImage");
+		labeller.perspectiveCorrectedDisplayImage = Add<RawImage>("RawImage");
 		labeller.corners = new RectTransform[4];
 		labeller.cornerZoomDisplays = new RawImage[4];
 		for (int i = 0; i < 4; i++) {
-			labeller.corners[i] = UI<RawImage>().rectTransform;
+			labeller.corners[i] = Add<RawImage>("RawImage").rectTransform;
 			labeller.corners[i].gameObject.AddComponent<BoardCorner>();
-			labeller.cornerZoomDisplays[i] = UI<RawImage>();
+			labeller.cornerZoomDisplays[i] = Add<RawImage>("RawImage");
 			labeller.cornerZoomDisplays[i].rectTransform.sizeDelta = new Vector2(256, 256);
 			labeller.cornerZoomDisplays[i].gameObject.AddComponent<CornerZoomDisplay>().cornerIndex = i;
 		}
-		labeller.blockColorDisplay = UI<Image>().rectTransform;
+		labeller.blockColorDisplay = Add<Image>("Image").rectTransform;
 		labeller.blockColorDisplay.gameObject.AddComponent<CanvasGroup>();
-		labeller.gameBoardBlockPrefab = UI<Image>().rectTransform;
-		labeller.uiButtonResetCorners = UI<Button>();
-		labeller.uiButtonSaveMetaData = UI<Button>();
-		labeller.uiButtonDelete = UI<Button>();
-		labeller.uiButtonToggleBlockDisplay = UI<Button>();
+		labeller.gameBoardBlockPrefab = Add<Image>("Image").rectTransform;
+		labeller.uiButtonResetCorners = Add<Button>("Button");
+		labeller.uiButtonSaveMetaData = Add<Button>("Button");
+		labeller.uiButtonDelete = Add<Button>("Button");
+		labeller.uiButtonToggleBlockDisplay = Add<Button>("Button");
 		labeller.loadingOverlay = new GameObject("Loading");
 		labeller.savingOverlay = new GameObject("Saving");
 		labeller.savingOverlay.SetActive(false);
@@ -421,11 +421,6 @@ public class CaptureDataTests : EngineTest
 			quiet = labeller.loadingOverlay.activeSelf || labeller.savingOverlay.activeSelf ? 0 : quiet + 1;
 			return quiet > 100;
 		});
-	}
-
-	static T UI<T>() where T : Component
-	{
-		return new GameObject(typeof(T).Name).AddComponent<T>();
 	}
 
 	static T Field<T>(object target, string name)

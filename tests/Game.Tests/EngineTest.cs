@@ -38,6 +38,19 @@ public abstract class EngineTest : IDisposable
 		return true;
 	}
 
+	protected static T Add<T>(string name) where T : Component
+	{
+		return new GameObject(name).AddComponent<T>();
+	}
+
+	// Starts the job and runs frames until its Update has handed the result on.
+	protected static T Run<T>(T job, double seconds = 10) where T : ThreadedJob
+	{
+		job.Start();
+		Xunit.Assert.True(Wait(job.Update, seconds));
+		return job;
+	}
+
 	static string Assets([CallerFilePath] string here = "")
 	{
 		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "001_DiscoCapture", "Assets"));

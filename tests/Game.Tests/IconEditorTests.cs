@@ -11,11 +11,6 @@ public class IconEditorTests : EngineTest
 {
 	IconEditor editor;
 
-	static T Ui<T>(string name) where T : Component
-	{
-		return new GameObject(name).AddComponent<T>();
-	}
-
 	// The editor's scene as the engine loads it: a 520-unit surface with its corner at the screen's
 	// origin (20 units a cell), a 4x1 palette texture.
 	void Build()
@@ -31,7 +26,7 @@ public class IconEditorTests : EngineTest
 		var linePrefab = new GameObject("Grid Line");
 		linePrefab.SetActive(false);
 		linePrefab.AddComponent<UILineRenderer>();
-		var iconCamera = Ui<Camera>("Icon Camera");
+		var iconCamera = Add<Camera>("Icon Camera");
 		iconCamera.gameObject.AddComponent<IconCamera2>();
 
 		var go = new GameObject("Icon Editor");
@@ -44,15 +39,15 @@ public class IconEditorTests : EngineTest
 		editor.renderTextureSize = 16;
 		editor.gridLinePrefab = linePrefab;
 		editor.gridLinesContainer = new GameObject("Grid Lines");
-		editor.previewImage = Ui<RawImage>("Preview");
-		editor.uiDropdown = Ui<Dropdown>("Dropdown");
-		editor.uiDropdown.captionText = Ui<Text>("Caption");
-		editor.loadButton = Ui<Button>("Load");
-		editor.fileNameField = Ui<InputField>("Name");
-		editor.exportButton = Ui<Button>("Save");
-		editor.clearButton = Ui<Button>("Clear");
-		editor.uiButtonUndo = Ui<Button>("Undo");
-		editor.uiCamera = Ui<Camera>("UI Camera");
+		editor.previewImage = Add<RawImage>("Preview");
+		editor.uiDropdown = Add<Dropdown>("Dropdown");
+		editor.uiDropdown.captionText = Add<Text>("Caption");
+		editor.loadButton = Add<Button>("Load");
+		editor.fileNameField = Add<InputField>("Name");
+		editor.exportButton = Add<Button>("Save");
+		editor.clearButton = Add<Button>("Clear");
+		editor.uiButtonUndo = Add<Button>("Undo");
+		editor.uiCamera = Add<Camera>("UI Camera");
 		editor.iconCamera = iconCamera;
 		go.SetActive(true);
 		EngineHost.RunFrame();

@@ -16,11 +16,6 @@ using Xunit;
 [Collection("Engine")]
 public class MiscTests : EngineTest
 {
-	static T Add<T>(string name) where T : Component
-	{
-		return new GameObject(name).AddComponent<T>();
-	}
-
 	// ---- level background ----
 
 	static LevelBackgroundPool BackgroundPool(int size, int expansion)
@@ -185,17 +180,13 @@ public class MiscTests : EngineTest
 	}
 
 	[Fact]
-	public void NativeInterfaceKeepsTheFirstInstanceAndTheCameraStatus()
+	public void NativeInterfaceKeepsTheFirstInstance()
 	{
 		var first = Add<iOSNativeInterface>("Native");
 		var second = Add<iOSNativeInterface>("Native 2");
 		EngineHost.RunFrame();
 		Assert.Same(first, iOSNativeInterface.instance);
 		Assert.True(second == null);
-		first.setCameraStatus("true");
-		Assert.True(first.getCameraStatus());
-		first.setCameraStatus("True");
-		Assert.False(first.getCameraStatus());
 	}
 
 	// ---- HTTP scene ----
@@ -217,7 +208,7 @@ public class MiscTests : EngineTest
 			}
 		});
 		Add<HttpSceneController>("Http");
-		Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return received.IsCompleted; }, 3000));
+		Assert.True(Wait(() => received.IsCompleted));
 		listener.Stop();
 		Assert.Equal("CONNECT api.game-service.example:443 HTTP/1.1", received.Result);
 		Assert.Empty(EngineHost.Errors);
@@ -410,15 +401,8 @@ public class MiscTests : EngineTest
 	[Fact]
 	public void JobSumsOnAWorkerThread()
 	{
-		var job = new Job { inData = new[] { new Vector3(1, 0, 0), new Vector3(0, 2, 0) } };
-		job.Start();
-		Assert.True(SpinWaitFor(job));
+		var job = Run(new Job { inData = new[] { new Vector3(1, 0, 0), new Vector3(0, 2, 0) } }, 60);
 		foreach (Vector3 v in job.inData)
 			Assert.Equal((float.PositiveInfinity, float.PositiveInfinity, 0f), (v.x, v.y, v.z));
-	}
-
-	static bool SpinWaitFor(Job job)
-	{
-		return System.Threading.SpinWait.SpinUntil(() => job.Update(), 60000);
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using BloxelCreator;
 using DiscoCapture;
 using EnhancedUI.EnhancedScroller;
@@ -54,7 +53,7 @@ public class PickersTests : EngineTest
 		templatePicker.gameObject.SetActive(false);
 		go.SetActive(true);
 
-		Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(1); return AssetManager.instance.templatesLoaded; }, 3000));
+		Assert.True(Wait(() => AssetManager.instance.templatesLoaded));
 		EngineHost.RunFrames(2);
 		Assert.Empty(EngineHost.Errors);
 	}

@@ -10,14 +10,6 @@ using Xunit;
 [Collection("Engine")]
 public class ProjectsTests : EngineTest
 {
-	static T Run<T>(T job) where T : ThreadedJob
-	{
-		job.Start();
-		for (int i = 0; i < 2000 && !job.Update(); i++) Thread.Sleep(5);
-		Assert.True(job.IsDone);
-		return job;
-	}
-
 	static string Board(int colour, string tags = "", string id = null)
 	{
 		string row = "[" + string.Join(",", Enumerable.Repeat(colour, 13)) + "]";
@@ -194,9 +186,7 @@ public class ProjectsTests : EngineTest
 		go.SetActive(false);
 		AssetManager am = go.AddComponent<AssetManager>();
 		go.SetActive(true);
-		for (int i = 0; i < 2000 && !am.templatesLoaded; i++) { EngineHost.RunFrame(); Thread.Sleep(5); }
-
-		Assert.True(am.templatesLoaded);
+		Assert.True(Wait(() => am.templatesLoaded));
 		Assert.Equal(2, am.boardPool.Count);
 		Assert.Single(am.animationPool);
 		Assert.Single(am.levelPool);
