@@ -16,8 +16,6 @@ namespace EnhancedUI.EnhancedScroller
 	public class EnhancedScrollerCellView : MonoBehaviour
 	{
 		public int dataIndex;
-		public int cellIndex;
-		public bool active;
 
 		// The prefab this view was made from, so a recycled view is handed back only for its own prefab.
 		internal EnhancedScrollerCellView prefab;
@@ -58,7 +56,6 @@ namespace EnhancedUI.EnhancedScroller
 		{
 			foreach (EnhancedScrollerCellView view in _activeCellViews)
 			{
-				view.active = false;
 				view.gameObject.SetActive(false);
 				_recycledCellViews.Add(view);
 			}
@@ -71,8 +68,6 @@ namespace EnhancedUI.EnhancedScroller
 			{
 				EnhancedScrollerCellView view = _delegate.GetCellView(this, i, i);
 				view.dataIndex = i;
-				view.cellIndex = i;
-				view.active = true;
 				view.transform.SetAsLastSibling();
 				_activeCellViews.Add(view);
 			}

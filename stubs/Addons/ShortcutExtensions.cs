@@ -42,8 +42,7 @@ namespace DG.Tweening
 		public static Tweener DOColor(this Graphic target, Color endValue, float duration)
 		{
 			Color from = default;
-			return new Tweener(target, duration, () => from = target.color, t => target.color = new Color(
-				Lerp(from.r, endValue.r, t), Lerp(from.g, endValue.g, t), Lerp(from.b, endValue.b, t), Lerp(from.a, endValue.a, t)));
+			return new Tweener(target, duration, () => from = target.color, t => target.color = Color.Lerp(from, endValue, t));
 		}
 
 		public static Tweener DOFade(this TMP_Text target, float endValue, float duration)

@@ -1,8 +1,5 @@
 /* Stand-in for the iOS camera plugin that iOSNativeInterface reaches through [DllImport("__Internal")]:
    built as lib__Internal.so, it keeps the camera session's state instead of driving a camera. */
-#include <stdlib.h>
-#include <string.h>
-#include <stdint.h>
 
 enum { CLOSED, OPEN, PLAYING, PAUSED, STOPPED };
 
@@ -13,13 +10,7 @@ void _openCameraSession(void) { session = OPEN; }
 void _playCameraSession(void) { session = PLAYING; }
 void _pauseCameraSession(void) { session = PAUSED; }
 void _stopCameraSession(void) { session = STOPPED; }
-void _receiveOpenGLTexturePointer(int64_t ptr) { }
 void _setExposureValue(double setting) { exposureValue = setting; }
-
-/* The app's page in the system settings (iOS's settings URL); the .NET marshaller frees it. */
-char* GetSettingsURL(void) { return strdup("app-settings:"); }
-
-void OpenSettings(void) { }
 
 /* Host-facing (not the plugin's API): the kept state, read back by the example and tests. */
 int _cameraSessionState(void) { return session; }

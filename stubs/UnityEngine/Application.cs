@@ -110,7 +110,7 @@ namespace UnityEngine
 		{
 			var result = new List<T>();
 			var folder = Path.Combine(Application.dataPath, "Resources", path);
-			if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)) && Directory.Exists(folder))
+			if (Directory.Exists(folder))
 			{
 				var files = Directory.GetFiles(folder, "*.json");
 				Array.Sort(files, StringComparer.Ordinal);
@@ -122,8 +122,6 @@ namespace UnityEngine
 					result.Add((T)(Object)asset);
 				}
 			}
-			foreach (var pair in registered)
-				if (pair.Key.StartsWith(path + "/") && pair.Value is T t) result.Add(t);
 			return result.ToArray();
 		}
 	}

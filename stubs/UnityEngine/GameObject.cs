@@ -263,7 +263,7 @@ namespace UnityEngine
 				for (int i = 0; i < a.Length; i++) copy.SetValue(Map(a.GetValue(i), map), i);
 				return copy;
 			}
-			if (v is IList list && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
+			if (v is IList list && JsonUtility.IsList(v.GetType()))
 			{
 				var copy = (IList)Activator.CreateInstance(v.GetType());
 				foreach (var item in list) copy.Add(Map(item, map));

@@ -173,10 +173,9 @@ namespace UnityEngine
 	public struct Keyframe
 	{
 		public float time, value, inTangent, outTangent;
-		public Keyframe(float time, float value) : this(time, value, 0, 0) { }
-		public Keyframe(float time, float value, float inTangent, float outTangent)
+		public Keyframe(float time, float value)
 		{
-			this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+			this.time = time; this.value = value; inTangent = 0; outTangent = 0;
 		}
 	}
 
@@ -212,9 +211,7 @@ namespace UnityEngine
 
 	public struct LayerMask
 	{
-		static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
-
-		// The project defines no layers of its own here: only the built-in names are known.
-		public static int NameToLayer(string layerName) { return Array.IndexOf(builtInLayers, layerName); }
+		// The project defines no layers of its own here, and the layer is read by nothing.
+		public static int NameToLayer(string layerName) { return -1; }
 	}
 }

@@ -78,20 +78,11 @@ namespace UnityEngine
 		// The pixels are used as they are set; there is no GPU copy to update.
 		public void Apply() { }
 
+		// The callers' textures are Alpha8: one byte a pixel.
 		public void LoadRawTextureData(byte[] data)
 		{
-			int n = format == TextureFormat.Alpha8 ? 1 : format == TextureFormat.RGB24 ? 3 : 4;
 			for (int i = 0; i < _pixels.Length; i++)
-			{
-				int o = i * n;
-				switch (format)
-				{
-					case TextureFormat.Alpha8: _pixels[i] = new Color32(0, 0, 0, data[o]); break;
-					case TextureFormat.RGB24: _pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], 255); break;
-					case TextureFormat.ARGB32: _pixels[i] = new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]); break;
-					default: _pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]); break;
-				}
-			}
+				_pixels[i] = new Color32(0, 0, 0, data[i]);
 		}
 
 		// PNG or JPEG; the texture takes the image's size, RGBA32 when the image has alpha, else RGB24.
@@ -248,9 +239,12 @@ namespace UnityEngine
 			if (files.Length == 0) return;
 			var path = files[_next % files.Length];
 			_next++;
+			int w, h;
 			bool alpha;
-			var pixels = ImageFile.Decode(File.ReadAllBytes(path), out _width, out _height, out alpha);
+			var pixels = ImageFile.Decode(File.ReadAllBytes(path), out w, out h, out alpha);
 			if (pixels == null) return;
+			_width = w;
+			_height = h;
 			_pixels = pixels;
 			didUpdateThisFrame = true;
 		}
