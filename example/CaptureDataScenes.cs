@@ -146,15 +146,11 @@ public static class CaptureDataScenes
 	}
 
 	/// <summary>
-	/// g: the colour curves of the LatestColorData.json in persistentDataPath.
+	/// g: the colour curves of the LatestColorData.json in persistentDataPath, else the bundled one.
 	/// </summary>
 	public static int Curves(string[] args)
 	{
 		Setup(ref args);
-		if (!File.Exists(Application.persistentDataPath + "/LatestColorData.json")) {
-			Console.WriteLine("No fetched colour data in " + Application.persistentDataPath + " (s3 fetches it)");
-			return 1;
-		}
 		GameObject pointObject = new GameObject("GraphPoint");
 		GraphPoint point = pointObject.AddComponent<GraphPoint>();
 		point.selfTransform = pointObject.transform;

@@ -74,7 +74,7 @@ public class BatchLevelJob : ThreadedJob {
 					if(_b.ID() == null) {
 						//MAKE one!
 						//make a new board
-						string[] _sSplit = savedBoardDirs[i].FullName.Split(new char[] { '/' });
+						string[] _sSplit = savedBoardDirs[i].FullName.Split(new char[] { '/', '\\' });
 						// The last path segment is the folder name. It must parse as a Guid,
 						// because it becomes the level's ID.
 						string _dir = _sSplit[_sSplit.Length - 1];

@@ -176,7 +176,7 @@ public class CapturedFrameMetaData
 
 	public static void InitRandomCornerNoise(int seed)
 	{
-		_RandomCornerNoise = new int[4];
+		_RandomCornerNoise = new int[8];
 		System.Random rng = new System.Random(seed);
 		for (int index = 0; index < _RandomCornerNoise.Length; index++) {
 			_RandomCornerNoise[index] = rng.Next();

@@ -72,14 +72,13 @@ public class ColorCorrection
 				ColorCorrection.EstimatedIlluminantColor.val [m2] += ColorCorrection.max [m2];
 			}
 		}
-		// Only the third squared term is divided by three, because division binds tighter than
-		// addition.
-		double normFactor = ColorCorrection.EstimatedIlluminantColor.val [0] * ColorCorrection.EstimatedIlluminantColor.val [0]
+		// The mean of the three squared terms.
+		double normFactor = (ColorCorrection.EstimatedIlluminantColor.val [0] * ColorCorrection.EstimatedIlluminantColor.val [0]
 			+ ColorCorrection.EstimatedIlluminantColor.val [1] * ColorCorrection.EstimatedIlluminantColor.val [1] +
-			ColorCorrection.EstimatedIlluminantColor.val [2] * ColorCorrection.EstimatedIlluminantColor.val [2] / 3.0;
-		// All-black samples make normFactor zero, and dividing by it gives infinities or NaN.
+			ColorCorrection.EstimatedIlluminantColor.val [2] * ColorCorrection.EstimatedIlluminantColor.val [2]) / 3.0;
+		// All-black samples make normFactor zero; the estimate then stays zero.
 		normFactor = Math.Sqrt (normFactor) / 2.0;
-		for (int l = 0; l < 3; l++) {
+		for (int l = 0; l < 3 && normFactor > 0.0; l++) {
 			ColorCorrection.EstimatedIlluminantColor.val [l] /= normFactor;
 		}
 

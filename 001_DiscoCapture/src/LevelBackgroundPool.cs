@@ -46,8 +46,7 @@ public class LevelBackgroundPool : MonoBehaviour
 
     void AllocatePoolObjects()
     {
-        // The ID array is fixed at twice the initial size, which leaves room for poolSize more
-        // entries; growing past that throws IndexOutOfRangeException.
+        // The ID array starts at twice the initial size and grows when the pool expands past it.
         levelInstances = new int[poolSize * 2];
         for (int i = 0; i < poolSize; i++)
         {
@@ -69,6 +68,8 @@ public class LevelBackgroundPool : MonoBehaviour
         // An empty pool grows by poolExpansionSize; if that is 0, the Pop below throws.
         if (pool.Count == 0)
         {
+            if (totalBackgrounds + poolExpansionSize > levelInstances.Length)
+                System.Array.Resize(ref levelInstances, totalBackgrounds + poolExpansionSize);
             for (int i = 0; i < poolExpansionSize; i++)
             {
                 var go = Instantiate(prefab) as GameObject;

@@ -76,6 +76,7 @@ public class ProcessorDebugWindow : MonoBehaviour,
 				selfTransform.sizeDelta = new Vector2(displayMatWidth, displayMatHeight);
 				
 				_colorBuffer = new Color32[displayMatWidth * displayMatHeight];
+				Destroy(_displayTexture);
 				_displayTexture = new Texture2D(displayMatWidth, displayMatHeight, TextureFormat.RGBA32, false);
 				_displayTexture.filterMode = FilterMode.Point;
 				uiDisplayImage.texture = _displayTexture;
@@ -98,6 +99,7 @@ public class ProcessorDebugWindow : MonoBehaviour,
         if (uiDropdown != null) {
             uiDropdown.onValueChanged.RemoveListener(SetProcessor);
         }
+        Destroy(_displayTexture);
     }
 
     public void OnBeginDrag(PointerEventData pointerData)

@@ -16,6 +16,11 @@ public class ScrollPickerManager : MonoBehaviour
 		{
 			instance = this;
 		}
+		else if (instance != this)
+		{
+			Destroy(gameObject);
+			return;
+		}
 		
 		DontDestroyOnLoad (gameObject);
 

@@ -4,12 +4,11 @@ using DiscoCapture;
 using UnityEngine;
 
 /// <summary>
-/// Draws a 640x480 photo of a board (DiscoGameBoard's geometry) lying square on a table: dark
-/// board, cube faces in the block colours, darker holes for blanks, camera-like noise.
+/// Draws a photo, 640x480 unless told, of a board (DiscoGameBoard's geometry) lying square on a
+/// table: dark board, cube faces in the block colours, darker holes for blanks, camera-like noise.
 /// </summary>
 static class BoardPhoto
 {
-	public const int Width = 640, Height = 480;
 	static readonly Color32 Table = new Color32(176, 170, 160, 255);
 	static readonly Color32 Board = new Color32(62, 62, 66, 255);
 	static readonly Color32 Hole = new Color32(28, 28, 31, 255);
@@ -29,19 +28,19 @@ static class BoardPhoto
 	/// <summary>
 	/// Writes the photo as PNG; without blocks, the table alone.
 	/// </summary>
-	public static string Write(string path, BlockColor[,] blocks, int seed = 1, float pixelsPerUnit = 0.8f)
+	public static string Write(string path, BlockColor[,] blocks, int seed = 1, float pixelsPerUnit = 0.8f, int width = 640, int height = 480)
 	{
 		DiscoGameBoard board = new DiscoGameBoard();
 		float half = board.centerToCorner(), grid = board.centerToGridCorner(), pitch = board.cubeUnits + board.cubeGutter;
 		System.Random random = new System.Random(seed);
-		Color32[] pixels = new Color32[Width * Height];
-		for (int y = 0; y < Height; y++) {
-			for (int x = 0; x < Width; x++) {
+		Color32[] pixels = new Color32[width * height];
+		for (int y = 0; y < height; y++) {
+			for (int x = 0; x < width; x++) {
 				float r = 0, g = 0, b = 0;
 				// 2x2 samples per pixel soften the edges as a lens does.
 				for (int s = 0; s < 4; s++) {
-					float u = (x + 0.25f + 0.5f * (s % 2) - Width / 2f) / pixelsPerUnit;
-					float v = (y + 0.25f + 0.5f * (s / 2) - Height / 2f) / pixelsPerUnit;
+					float u = (x + 0.25f + 0.5f * (s % 2) - width / 2f) / pixelsPerUnit;
+					float v = (y + 0.25f + 0.5f * (s / 2) - height / 2f) / pixelsPerUnit;
 					Color32 c = Table;
 					if (blocks != null && Math.Abs(u) < half && Math.Abs(v) < half) {
 						c = Board;
@@ -55,10 +54,10 @@ static class BoardPhoto
 					r += c.r; g += c.g; b += c.b;
 				}
 				// Texture rows run bottom-up.
-				pixels[(Height - 1 - y) * Width + x] = new Color32(Noisy(r / 4, random), Noisy(g / 4, random), Noisy(b / 4, random), 255);
+				pixels[(height - 1 - y) * width + x] = new Color32(Noisy(r / 4, random), Noisy(g / 4, random), Noisy(b / 4, random), 255);
 			}
 		}
-		Texture2D texture = new Texture2D(Width, Height, TextureFormat.RGB24, false);
+		Texture2D texture = new Texture2D(width, height, TextureFormat.RGB24, false);
 		texture.SetPixels32(pixels);
 		File.WriteAllBytes(path, texture.EncodeToPNG());
 		return path;

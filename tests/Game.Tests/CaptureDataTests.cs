@@ -184,6 +184,33 @@ public class CaptureDataTests : EngineTest
 		Assert.Contains(Enumerable.Range(0, PixelDataVisualizer.TextureHeight), y => hues[y * PixelDataVisualizer.TextureWidth + PixelDataVisualizer.TextureWidth - 1].a > 0);
 	}
 
+	[Theory]
+	[InlineData(800, 600)]    // 4:3 already: all of it
+	[InlineData(1000, 1000)]  // the middle 750 rows
+	[InlineData(1280, 720)]   // the middle 960 columns
+	public void ImageLoader_TakesTheCentre4To3OfALargerImage(int width, int height)
+	{
+		// Green inside the centre 4:3, red around it.
+		int cropWidth = Math.Min(width, height * 4 / 3), cropHeight = Math.Min(height, width * 3 / 4);
+		Color32[] pixels = new Color32[width * height];
+		for (int i = 0; i < pixels.Length; i++)
+			pixels[i] = Math.Abs(i % width + 0.5f - width / 2f) < cropWidth / 2f && Math.Abs(i / width + 0.5f - height / 2f) < cropHeight / 2f
+				? new Color32(0, 255, 0, 255) : new Color32(255, 0, 0, 255);
+		Texture2D image = new Texture2D(width, height, TextureFormat.RGB24, false);
+		image.SetPixels32(pixels);
+		File.WriteAllBytes(s3Data + "0.jpg", image.EncodeToPNG());
+		CaptureImageLoader loader = Add<CaptureImageLoader>("CaptureImageLoader");
+		EngineHost.RunFrame();
+
+		OpenCVForUnity.Mat mat = new OpenCVForUnity.Mat(480, 640, OpenCVForUnity.CvType.CV_8UC3);
+		Assert.True(loader.LoadImageFromDiskIntoMat(s3Data + "0.jpg", mat));
+		byte[] corner = new byte[3];
+		foreach ((int row, int col) in new[] { (1, 1), (1, 638), (478, 1), (478, 638) }) {
+			mat.get(row, col, corner);
+			Assert.Equal(new byte[] { 0, 255, 0 }, corner);
+		}
+	}
+
 	// f, and the labeller's URL filter
 	[Fact]
 	public void Labeller_SavesDraggedCornersAndMarksComplete_AndDeletes()
@@ -193,7 +220,9 @@ public class CaptureDataTests : EngineTest
 		SeedCapture("4.jpg.complete", photo, Labelled(blocks, 0));
 		SeedCapture("5.jpg", photo, Labelled(blocks, 12));
 		SeedCapture("6.jpg", photo, null);
-		typeof(ChoosyCornerController).GetField("_InitComplete", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		// The scene is loaded again: the first labeller is gone and the new one sets itself up.
+		UnityEngine.Object.Destroy(BuildLabeller().gameObject);
+		EngineHost.RunFrame();
 		ChoosyCornerController labeller = BuildLabeller();
 		Settle(labeller);
 		string[] urls = Field<string[]>(labeller, "_URLs");
@@ -231,15 +260,7 @@ public class CaptureDataTests : EngineTest
 		string[] names = { "red", "orange", "yellow", "green", "blue", "purple", "pink", "white" };
 		File.WriteAllText(Path.Combine(Application.persistentDataPath, "LatestColorData.json"), "{\"minCCT\":2000,\"maxCCT\":8000,"
 			+ string.Join(",", names.Select((n, i) => "\"" + n + "\":{\"cctVals\":[2000,8000],\"channelVals\":[" + (i * 10) + "," + (i * 10 + 30) + "]}")) + "}");
-		GameObject go = new GameObject("Curves");
-		go.SetActive(false);
-		RegressionVisualizer visualizer = go.AddComponent<RegressionVisualizer>();
-		GraphPoint point = new GameObject("Point").AddComponent<GraphPoint>();
-		point.selfTransform = point.transform;
-		point.spriteRenderer = point.gameObject.AddComponent<SpriteRenderer>();
-		visualizer.pointPrefab = visualizer.medianPointPrefab = point;
-		go.SetActive(true);
-		EngineHost.RunFrame();
+		RegressionVisualizer visualizer = BuildVisualizer();
 
 		// 60 units over a CCT span of 6000 and a channel span of 0..100.
 		for (int i = 0; i < 8; i++) {
@@ -247,6 +268,28 @@ public class CaptureDataTests : EngineTest
 			Assert.Equal(new[] { 20f, 80f }, keys.Select(k => k.time));
 			Assert.Equal(new[] { i * 6f, i * 6f + 18 }, keys.Select(k => (float)Math.Round(k.value, 4)));
 		}
+	}
+
+	// g, on the first run, before any colour data was fetched: the bundled copy
+	[Fact]
+	public void RegressionVisualizer_PlotsTheBundledColorDataWhenNoneWasFetched()
+	{
+		Directory.CreateDirectory(Path.Combine(Application.dataPath, "StreamingAssets", "ColorData"));
+		File.Copy(Path.Combine(AssetsPath, "StreamingAssets", "ColorData", "LatestColorData.json"), Path.Combine(Application.dataPath, "StreamingAssets", "ColorData", "LatestColorData.json"));
+		RegressionVisualizer visualizer = BuildVisualizer();
+		// Its six points a colour, 2500 to 10000 K.
+		Assert.All(visualizer.colorCurves, curve => Assert.Equal(new[] { 20f, 80f }, new[] { curve.keys[0].time, curve.keys[5].time }));
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void NoisyCornersMoveEveryCoordinate()
+	{
+		CapturedFrameMetaData.InitRandomCornerNoise(7);
+		CapturedFrameMetaData metaData = Labelled(BoardPhoto.Pattern(), 0);
+		float[] before = (float[])metaData.cornerData.Clone();
+		metaData.AddNoiseToCornerData();
+		Assert.All(Enumerable.Range(0, 8), i => Assert.NotEqual(before[i], metaData.cornerData[i]));
 	}
 
 	[Theory]
@@ -343,6 +386,20 @@ public class CaptureDataTests : EngineTest
 		go.SetActive(true);
 		Assert.True(Wait(() => analyzer.URLs != null));
 		return analyzer;
+	}
+
+	static RegressionVisualizer BuildVisualizer()
+	{
+		GameObject go = new GameObject("Curves");
+		go.SetActive(false);
+		RegressionVisualizer visualizer = go.AddComponent<RegressionVisualizer>();
+		GraphPoint point = new GameObject("Point").AddComponent<GraphPoint>();
+		point.selfTransform = point.transform;
+		point.spriteRenderer = point.gameObject.AddComponent<SpriteRenderer>();
+		visualizer.pointPrefab = visualizer.medianPointPrefab = point;
+		go.SetActive(true);
+		EngineHost.RunFrame();
+		return visualizer;
 	}
 
 	static ChoosyCornerController BuildLabeller()

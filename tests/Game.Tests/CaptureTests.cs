@@ -80,14 +80,37 @@ public class CaptureTests : EngineTest
 			for (int row = 0; row < 13; row++)
 				turned[12 - col, 12 - row] = blocks[col, row];
 		EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(folder, "turned.png"), turned));
+		Assert.Equal(blocks, CaptureUntilComplete().capturedBlocks);
+	}
+
+	[Fact]
+	public void ACameraGivingItsNearestSizeInsteadOfTheAskedOneStartsTheCapture()
+	{
+		ProcessorEnvironment.DetectionType = ProcessorEnvironment.Type.Edge;
+		EngineHost.SetCameraImages(BoardPhoto.Write(Path.Combine(folder, "board.png"), BoardPhoto.Pattern(), 1, 1f, 800, 600));
+		CaptureUntilComplete();
+		Assert.Equal(800, CaptureController.PreviewWidth);
+		Assert.InRange(ProcessorEnvironment.BoardCorners[2].x, 595, 605);
+	}
+
+	static CaptureController CaptureUntilComplete()
+	{
 		GameObject go = new GameObject("Capture");
 		go.AddComponent<DeviceCameraController>();
 		CaptureController controller = go.AddComponent<CaptureController>();
 		bool complete = false;
 		controller.OnCaptureEvent += e => complete |= e == CaptureEvent.ProcessComplete;
-
 		Assert.True(EngineHost.RunUntil(() => complete, 20), string.Join("\n", EngineHost.Errors));
-		Assert.Equal(blocks, controller.capturedBlocks);
+		return controller;
+	}
+
+	[Fact]
+	public void RedHuesAcrossZeroAreMadeOneRun()
+	{
+		CaptureServerData data = JsonUtility.FromJson<CaptureServerData>(Curves(100, 100));
+		data.red.channelVals = new double[] { 359, 1, 358 };
+		data.CorrectHueAngleWraparound();
+		Assert.Equal(new double[] { 359, 361, 358 }, data.red.channelVals);
 	}
 
 	[Fact]
@@ -210,10 +233,10 @@ public class CaptureTests : EngineTest
 		ColorClassifierData.SetServerDataFromJSON(Curves(100, 100));
 		Assert.Equal(new float[] { 10f }, ColorClassifierData.NotchedCCTs);
 
-		// Red climbs 60 degrees: notches stay narrow enough that no curve moves more than 1.25 of
-		// its 20-unit graph (3.75 degrees) within one.
+		// Red climbs 60 degrees: notches stay narrow enough that no curve moves more than 1.25
+		// degrees within one, so there are at least 60 / 1.25 of them.
 		ColorClassifierData.SetServerDataFromJSON(Curves(100, 160));
-		Assert.InRange(ColorClassifierData.NotchedCCTs.Length, 16, 40);
+		Assert.InRange(ColorClassifierData.NotchedCCTs.Length, 48, 96);
 
 		// The hues come from the notch nearest each frame's temperature (taken from minCCT).
 		byte[][] hues = { new byte[8], new byte[8] };

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -55,6 +56,10 @@ public class MiscTests : EngineTest
 		Assert.Equal(2, pool.pool.Count);
 		Assert.False(b.spawned || b.gameObject.activeSelf);
 		Assert.Same(pool.transform, b.transform.parent);
+
+		// Past twice the first size, the instance IDs still find room.
+		for (int i = 0; i < 4; i++) pool.Spawn();
+		Assert.Equal(6, pool.levelInstances.Count(id => id != 0));
 	}
 
 	[Fact]
@@ -364,6 +369,9 @@ public class MiscTests : EngineTest
 		byte[] vals = { 100, 100, 100, 100, 5 };
 		Assert.InRange(ColorUtils.GetMedianHueAngle(new byte[] { 174, 176, 178, 2, 90 }, vals, 10, 250), 176.5f, 177.5f);
 		Assert.Equal(ColorUtils.Error, ColorUtils.GetMedianHueAngle(new byte[] { 50, 60 }, new byte[] { 5, 255 }, 10, 250));
+		// More pixels than the 324 the sort buffers start with.
+		byte[] many = Enumerable.Repeat((byte)60, 400).ToArray();
+		Assert.InRange(ColorUtils.GetMedianHueAngle(many, many, 10, 250), 59.5f, 60.5f);
 	}
 
 	[Fact]

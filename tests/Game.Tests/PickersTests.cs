@@ -127,6 +127,17 @@ public class PickersTests : EngineTest
 	}
 
 	[Fact]
+	public void AManagerFromTheSceneLoadedAgainLeavesTheFirstAlone()
+	{
+		Build();
+		ScrollPickerManager second = Add<ScrollPickerManager>("ScrollPickerManager");
+		EngineHost.RunFrame();
+		Assert.True(second == null);
+		Assert.Same(manager, ScrollPickerManager.instance);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
 	public void AddBoardAddsAnUntaggedBoardOnce()
 	{
 		Build();

@@ -259,8 +259,8 @@ namespace DiscoCapture
         }
 
         /// <summary>
-        /// Maps the sorted corners through the given 3×3 transform. A new Mat is allocated on each
-        /// call.
+        /// Maps the sorted corners through the given 3×3 transform. The Mats allocated on each call
+        /// are released before it returns.
         /// </summary>
         public static List<Point> GetInversePerspectiveCorners(List<Point> sortedCorners, Mat inversePerspectiveTransform)
         {                       
@@ -277,6 +277,8 @@ namespace DiscoCapture
             Mat perspectiveMat = new Mat(4, 1, CvType.CV_32FC2);                                            //declare perspectibe mat
             Core.perspectiveTransform(cornerMat, perspectiveMat, inversePerspectiveTransform);                       //perform transformation
             Converters.Mat_to_vector_Point(perspectiveMat, perspectiveCorners);                             //then store within a list of points
+            cornerMat.Dispose();
+            perspectiveMat.Dispose();
 
             return perspectiveCorners;
         }
@@ -335,6 +337,7 @@ namespace DiscoCapture
             // has already been computed from it.
             Core.perspectiveTransform(_SquareMat, _CornerMatPerspective, perspTransformation); // transform and store into same perspective mat
             Converters.Mat_to_vector_Point(_CornerMatPerspective, perspectiveCorners);          //then store within a list of points
+            perspTransformation.Dispose();
 
             return perspectiveCorners;
         }

@@ -87,10 +87,9 @@ namespace DiscoCapture
             int w = _currentTexture.width;
             int h = _currentTexture.height;
 
-            // Both sides are compared against 640, so an image must be wider and taller than 640
-            // to be cropped; otherwise the cached data is blacked out and the load reports
-            // failure.
-            if (w <= _Width || h <= _Width)
+            // An image must be wider than 640 and taller than 480 to be cropped; otherwise the
+            // cached data is blacked out and the load reports failure.
+            if (w <= _Width || h <= _Height)
             {
                 _currentImageData.setTo(new Scalar(0, 0, 0));
                 return false;
@@ -99,12 +98,16 @@ namespace DiscoCapture
             using (Mat originalMat = new Mat(new Size(w, h), CvType.CV_8UC3))
             {
                 Utils.fastTexture2DToMat(_currentTexture, originalMat);
-                // Centre a 4:3 crop horizontally, e.g. for 1280x720 the crop is 960 wide and
-                // starts at x = 160.
-                int starty = (int)((w - h * 4f / 3f) / 2);
-                Mat cropped = originalMat.submat(0, h, starty, starty + (int)(h * 4f / 3f));
-
-                Imgproc.resize(cropped, _currentImageData, _Size);
+                // Centre the largest 4:3 crop, e.g. for 1280x720 the crop is 960 wide and starts at
+                // x = 160; for 1000x1000 it is 750 high and starts at y = 125.
+                int cropWidth = Mathf.Min(w, (int)(h * 4f / 3f));
+                int cropHeight = Mathf.Min(h, (int)(w * 3f / 4f));
+                int startx = (w - cropWidth) / 2;
+                int starty = (h - cropHeight) / 2;
+                using (Mat cropped = originalMat.submat(starty, starty + cropHeight, startx, startx + cropWidth))
+                {
+                    Imgproc.resize(cropped, _currentImageData, _Size);
+                }
             }
 
             return true;

@@ -31,16 +31,15 @@ namespace DiscoCapture {
         }
 
         void FixTheData(double[] hueVals) {
-            // Each value is compared with the next one, wrapping from the end back to the start. A
-            // jump of 180 or more degrees moves the current value a full turn toward its neighbor,
-            // so interpolating across temperatures does not sweep the long way around the hue
-            // circle.
-            for (int i = hueVals.Length, index = 0; index < i; index++) {
-                int indexPlusOne = (index + 1) % i;
+            // Each value is compared with the next one, from the end back to the start. A jump of
+            // 180 or more degrees moves the current value a full turn toward its neighbor, so
+            // interpolating across temperatures does not sweep the long way around the hue circle.
+            for (int index = hueVals.Length - 2; index >= 0; index--) {
+                int indexPlusOne = index + 1;
                 double valThis = hueVals[index];
                 double valPlus = hueVals[indexPlusOne];
-                // The values are changed in place, so each comparison after the first sees any
-                // value this loop has already moved.
+                // The values are changed in place, so each value is compared with a neighbor this
+                // loop has already moved into place.
                 if (valPlus - valThis >= 180d) {
                     hueVals[index] += 360;
                 }

@@ -7,7 +7,7 @@ namespace DiscoCapture
 	{
 		public static ClassifierDebugManager Instance;
 		
-		private static bool _InitComplete = false;
+		private bool _InitComplete = false;
 
 #pragma warning disable 0649
 		[SerializeField] private AnimationCurve[] _colorCurves;

@@ -416,17 +416,12 @@ namespace DiscoCapture
 					float hueMax = crtCurve.Evaluate(cctMax);
 
 					// Each slice is charged with the steepest curve in it, so merged notches stay
-					// distinguishable for every colour.
+					// distinguishable for every colour. The curves already hold hues times the hue
+					// scale, the units of MaxHueDistanceScaled.
 					float delta = Mathf.Abs(hueMax - hueMin);
 					if(delta > maxHueSlope)
 						maxHueSlope = delta;
 				}
-
-				//scale e.g., each segment with the hue scale...
-				//the value we use for hue is really not what it is but that way
-				//combining notches which is done at discrete levels makes more sense
-
-				maxHueSlope = (float)(maxHueSlope * _HueScale);
 
 				segments[i] = new CurveSegment(cctMin, cctMax, maxHueSlope);
 			}

@@ -10,8 +10,8 @@ namespace DiscoCapture
 		private static int _RoiPixelCount;
 
 		/// <summary>
-		/// Grows the sort buffers when the ROI holds more than 324 pixels; nothing in this file
-		/// calls it.
+		/// Grows the sort buffers when the ROI holds more than 324 pixels; GetMedianHueAngle calls
+		/// it.
 		/// </summary>
 		private static void ResizeUtilBuffers(int roiPixelCount)
 		{
@@ -31,6 +31,8 @@ namespace DiscoCapture
 			float angleRads = 0.0f;
 			int cnt = hues.Length;
 			int sortedIndex = 0;
+			if(cnt > _SortedHuesX.Length)
+				ResizeUtilBuffers(cnt);
 
 			if(reductionFactor == 1)
 			{

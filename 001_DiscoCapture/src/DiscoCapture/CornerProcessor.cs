@@ -174,10 +174,14 @@ namespace DiscoCapture
             dstPoints.put(0, 0, _dstPointArray);
             var perspectiveTransform = Imgproc.getPerspectiveTransform(srcPoints, dstPoints);
             // The inverse transform is kept so Process can map the warped-space corners back to
-            // camera space.
+            // camera space; the previous frame's is released.
+            if (_inversePerspectiveTransform != null) _inversePerspectiveTransform.Dispose();
             _inversePerspectiveTransform = Imgproc.getPerspectiveTransform(dstPoints, srcPoints);
             Imgproc.warpPerspective(CaptureController.CameraMat, _warp, perspectiveTransform,
                 new Size(CaptureController.PreviewHeight, CaptureController.PreviewHeight));
+            perspectiveTransform.Dispose();
+            srcPoints.Dispose();
+            dstPoints.Dispose();
 
             // The submat is a view into _warp and is created only once, so later warps refresh it
             // in place. It is one pixel narrower than the warped square.

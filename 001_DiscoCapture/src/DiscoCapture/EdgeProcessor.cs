@@ -111,7 +111,8 @@ namespace DiscoCapture
             _edgeDetectionContours.Clear();
             // RETR_EXTERNAL keeps only outer contours, so the inner grid cells are not returned as
             // separate candidates.
-            Imgproc.findContours(_binaryMat, _edgeDetectionContours, new Mat(), Imgproc.RETR_EXTERNAL, Imgproc.CHAIN_APPROX_TC89_KCOS);
+            using (Mat hierarchy = new Mat())
+                Imgproc.findContours(_binaryMat, _edgeDetectionContours, hierarchy, Imgproc.RETR_EXTERNAL, Imgproc.CHAIN_APPROX_TC89_KCOS);
             int contourCount = _edgeDetectionContours.Count;
 
             MatOfPoint contour = null;
@@ -134,7 +135,8 @@ namespace DiscoCapture
 
             if (polygonMat == null) return false;
             
-            // A new MatOfInt is allocated each frame, which replaces the one created in init.
+            // A new MatOfInt is allocated each frame, which replaces and releases the previous one.
+            _hullInt.Dispose();
             _hullInt = new MatOfInt();
             Imgproc.convexHull(polygonMat, _hullInt);
 
@@ -172,13 +174,13 @@ namespace DiscoCapture
                 _correctedSortedCorners[2].y -= offsetBottom;
                 _correctedSortedCorners[3].y -= offsetBottom;
 
-                // A fresh list is published, so later in-place changes to _correctedSortedCorners
-                // on the next frame do not alter corners already handed out.
+                // A fresh list of copies is published, so later in-place changes to
+                // _correctedSortedCorners on the next frame do not alter corners already handed out.
                 List<Point> corners = new List<Point>();
-                corners.Add(_correctedSortedCorners[0]);
-                corners.Add(_correctedSortedCorners[1]);
-                corners.Add(_correctedSortedCorners[2]);
-                corners.Add(_correctedSortedCorners[3]);
+                corners.Add(new Point(_correctedSortedCorners[0].x, _correctedSortedCorners[0].y));
+                corners.Add(new Point(_correctedSortedCorners[1].x, _correctedSortedCorners[1].y));
+                corners.Add(new Point(_correctedSortedCorners[2].x, _correctedSortedCorners[2].y));
+                corners.Add(new Point(_correctedSortedCorners[3].x, _correctedSortedCorners[3].y));
 
                 ProcessorEnvironment.BoardCorners = corners;
 

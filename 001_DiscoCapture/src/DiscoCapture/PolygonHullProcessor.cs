@@ -14,6 +14,7 @@ namespace DiscoCapture
 		private int[] _hullIntArray;
 		private MatOfPoint2f _finalPolyPoints;
 		private MatOfPoint _bestContour;
+		private readonly MatOfPoint _noContour = new MatOfPoint();
 
 		private int _minArea = 8000;
 		private int _maxArea = 900000;
@@ -34,12 +35,16 @@ namespace DiscoCapture
 		
 		public MatOfPoint2f Process(Mat matToProcess) 
 		{
+			// The previous frame's contours, the best one among them, are released.
+			foreach (MatOfPoint contour in _contours)
+				contour.Dispose();
 			_contours.Clear();
 			// Reset each call so a frame with no contour in range yields an empty mat, not the
 			// previous frame's contour.
-			_bestContour = new MatOfPoint();
+			_bestContour = _noContour;
 
-			Imgproc.findContours( matToProcess, _contours, new Mat(), Imgproc.RETR_EXTERNAL, Imgproc.CHAIN_APPROX_TC89_KCOS );
+			using (Mat hierarchy = new Mat())
+				Imgproc.findContours( matToProcess, _contours, hierarchy, Imgproc.RETR_EXTERNAL, Imgproc.CHAIN_APPROX_TC89_KCOS );
 
 			int largestArea = 0;
 			int contourArea = 0;
@@ -74,6 +79,7 @@ namespace DiscoCapture
 			}
 
 			Utils.copyFromMat(hullMatOfInt, _hullIntArray);
+			hullMatOfInt.Dispose();
 
 			Point[] hullPoints = new Point[numHullEntries];
 			int[] navi = new int[ 2 ];

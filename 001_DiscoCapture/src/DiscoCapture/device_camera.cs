@@ -82,8 +82,8 @@ namespace DiscoCapture
 			if ( webcamTexture == null || !webcamTexture.isPlaying || !webcamTexture.didUpdateThisFrame)
 				return;
 
-			// The first frames may arrive at a different size than requested; these are skipped
-			// until the texture matches the requested resolution.
+			// Until the camera delivers, the texture reports a 16x16 placeholder; these frames are
+			// skipped. The camera may deliver its nearest supported size instead of the requested one.
 			if ( !tryPassingSize() )
 				return;
 
@@ -122,7 +122,7 @@ namespace DiscoCapture
 		private bool tryPassingSize()
 		{
 			var result = false;
-			result = webcamTexture.width == resolution.width && webcamTexture.height == resolution.height;
+			result = webcamTexture.width > 16 && webcamTexture.height > 16;
 			return result;
 		}
 

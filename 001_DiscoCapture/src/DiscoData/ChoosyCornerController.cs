@@ -14,7 +14,7 @@ namespace DiscoData
     public class ChoosyCornerController : MonoBehaviour
     {
         public static ChoosyCornerController Instance;
-        private static bool _InitComplete = false;
+        private bool _InitComplete = false;
 
         public Camera cornerCamera;
         public RawImage[] cornerZoomDisplays;
@@ -83,8 +83,7 @@ namespace DiscoData
                 return;
             }
 
-            // _InitComplete is static, so a second instance after the first has initialised skips
-            // setup entirely.
+            // An instance that has already initialised skips setup.
             if (_InitComplete)
             {
                 return;
@@ -509,7 +508,10 @@ namespace DiscoData
                 {
                     // Init must run before the texture load so the display texture and mats
                     // already match the downloaded image size.
-                    Init(www.texture.width, www.texture.height);
+                    // Each read of www.texture makes a new texture, so it is read once and destroyed.
+                    Texture2D downloaded = www.texture;
+                    Init(downloaded.width, downloaded.height);
+                    Destroy(downloaded);
                     www.LoadImageIntoTexture(_displayTexture);
                     Utils.fastTexture2DToMat(_displayTexture, _originalMat);
                     _originalMat.copyTo(_displayMat);
@@ -715,6 +717,7 @@ namespace DiscoData
                 _clahe.setClipLimit(_claheClip);
                 _originalMat.copyTo(_displayMat);
                 Utils.fastMatToTexture2D(_displayMat, _displayTexture);
+                RenderZoomedInCorners();
             }
             else
             {

@@ -137,11 +137,11 @@ namespace DiscoData
 
             if (!Directory.Exists(_directoryPath)) return;
             
+            // A second click stops the run still going, which shares the same totals and lists.
+            if (_analyzerRoutine != null) StopCoroutine(_analyzerRoutine);
             var fileNameList = Directory.GetFiles(_directoryPath);
             PopulateFileDicitonaty(fileNameList);
 
-            // A second click starts another coroutine while the first one is still running. Both
-            // share the same totals and lists.
             _analyzerRoutine = StartCoroutine(AnalyzeAllDistributed(false));
         }
 
@@ -149,6 +149,7 @@ namespace DiscoData
             _directoryPath = Application.dataPath + CaptureImageLoader.SavePath.Substring(0, CaptureImageLoader.SavePath.Length - 1);
             if (!Directory.Exists(_directoryPath)) return;
             
+            if (_analyzerRoutine != null) StopCoroutine(_analyzerRoutine);
             var fileNameList = Directory.GetFiles(_directoryPath);
             PopulateFileDicitonaty(fileNameList);
 
@@ -313,6 +314,7 @@ namespace DiscoData
 
 			metaData.imageName = filePath;
 			ProcessImage (metaData, recordData);
+			if (skippedFiles.Contains(filePath)) return;
 
 			CaptureData captureData = null;
 			if (metaData.CompareBlockColors (ColorClassifier.BlockColors, out captureData)) {
@@ -369,7 +371,7 @@ namespace DiscoData
                 return;
             }
             if (calculatedCCT < minCCT) minCCT = calculatedCCT;
-            else if (calculatedCCT > maxCCT) maxCCT = calculatedCCT;
+            if (calculatedCCT > maxCCT) maxCCT = calculatedCCT;
 
             ColorClassifier.CopyFrameToBuffer(0, (float)calculatedCCT);
             ColorClassifier.SetCCTNotchOffset(0);
@@ -383,9 +385,10 @@ namespace DiscoData
             for (int i = 0; i < files.Length; ++i)
             {
                 var path = files[i];
-                // Cuts the path at the first dot, so the .jpg and .json of one capture share one
-                // key. A dot earlier in the path would cut there instead.
-                var stripDot = path.Substring(0, path.IndexOf('.'));
+                // Cuts the file name at its first dot, so the .jpg and .json of one capture share
+                // one key.
+                var name = Path.GetFileName(path);
+                var stripDot = path.Substring(0, path.Length - name.Length) + name.Split('.')[0];
                 fileLookup.Add(stripDot);
             }
         }   

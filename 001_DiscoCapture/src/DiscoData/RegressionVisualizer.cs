@@ -46,9 +46,9 @@ namespace DiscoData
         private void LoadDatasetFromDisk()
         {
             string json = string.Empty;
-            // When the file is missing, json is empty, and FromJson gives no usable data to the
-            // next line.
-            TryGettingLatestColorDataFromDisk(out json);
+            // When the file is missing, the bundled copy the classifier falls back to is plotted.
+            if (!TryGettingLatestColorDataFromDisk(out json))
+                json = ColorClassifierData.GetDatasetJsonFromDisk();
             _serverData = JsonUtility.FromJson<CaptureServerData>(json);
             // Hue wraparound is corrected before scaling, so a hue near 0 and one near 180 do not
             // stretch the span.
