@@ -540,8 +540,8 @@ namespace DiscoCapture
 			for(int iCCT = 0; iCCT < CaptureController.FrameBufferLength; ++iCCT)
 			{
 				float cct = (float)CCTs[iCCT];
-				// CCT is scaled but not offset by MinCCTFromData, while FinalCCTs adds it back
-				// below.
+				// The CCTs arrive relative to MinCCTFromData (ColorClassifier stores them so), so
+				// they are only scaled here, while FinalCCTs adds the minimum back below.
 				float notchSearchValue = (float)(cct * _CCTScale);
 				// Starting at the full span means an input farther than 20 units from every notch
 				// falls back to notch 0.
