@@ -108,6 +108,9 @@ namespace DiscoCapture
 
         private bool findPolygonHull()
         {
+            // The previous frame's contours are released, as in PolygonHullProcessor.
+            foreach (MatOfPoint previous in _edgeDetectionContours)
+                previous.Dispose();
             _edgeDetectionContours.Clear();
             // RETR_EXTERNAL keeps only outer contours, so the inner grid cells are not returned as
             // separate candidates.
@@ -135,9 +138,7 @@ namespace DiscoCapture
 
             if (polygonMat == null) return false;
             
-            // A new MatOfInt is allocated each frame, which replaces and releases the previous one.
-            _hullInt.Dispose();
-            _hullInt = new MatOfInt();
+            // The MatOfInt made in init is reused every frame.
             Imgproc.convexHull(polygonMat, _hullInt);
 
             int length = _hullInt.rows();
