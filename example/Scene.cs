@@ -34,6 +34,6 @@ static class Scene
 
 	static string Assets([CallerFilePath] string here = "")
 	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "001_DiscoCapture", "Assets"));
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "Assets"));
 	}
 }

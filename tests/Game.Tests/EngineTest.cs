@@ -53,6 +53,6 @@ public abstract class EngineTest : IDisposable
 
 	static string Assets([CallerFilePath] string here = "")
 	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "001_DiscoCapture", "Assets"));
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "Assets"));
 	}
 }
