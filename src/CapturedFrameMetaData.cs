@@ -52,13 +52,13 @@ public class CapturedFrameMetaData
 		}
 		
 		int col = 0;
-		int color = 0;
+		int index = 0;
 		for (; col < numCols; col++) {
-			for (int row = 0; row < numRows; row++, color++) {
+			for (int row = 0; row < numRows; row++, index++) {
 				// Flattened column by column: entry col*numRows+row holds capturedColors[row,
 				// col], the same layout SetBlockColors writes.
 				BlockColor classified = capturedColors[row, col];
-				BlockColor expected   = blockColors[color];
+				BlockColor expected   = blockColors[index];
 				
 				if (expected == classified) {
 					continue;
@@ -96,10 +96,10 @@ public class CapturedFrameMetaData
 	{
 		int numRows = 13;
 		int numCols = 13;
-		int color = 0;
+		int index = 0;
 		for (int col = 0; col < numCols; col++) {
-			for (int row = 0; row < numRows; row++, color++) {
-				blockColors[color] = blockColors2D[row, col];		
+			for (int row = 0; row < numRows; row++, index++) {
+				blockColors[index] = blockColors2D[row, col];		
 			}
 		}
 

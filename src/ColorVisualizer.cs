@@ -27,8 +27,8 @@ public class ColorVisualizer : MonoBehaviour
 
 	private void Awake()
 	{
-		// 46 pixels square: a 4-pixel margin plus 3 pixels per cell for 13 cells, each cell drawn
-		// as 2x2 with a 1-pixel gap.
+		// 46 pixels square: 3 pixels per cell for 13 cells plus 7 pixels of margin, each cell
+		// drawn as 2x2 with a 1-pixel gap.
 		texture = new Texture2D(13 * 3 + 7, 13 * 3 + 7, TextureFormat.ARGB32, false);
 		texture.filterMode = FilterMode.Point;
 

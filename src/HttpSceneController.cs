@@ -10,10 +10,10 @@ public class HttpSceneController : MonoBehaviour {
     IEnumerator Start() {
 		string type = "userName";
 		string val = "SampleUser42";
-		string eurl = "https://api.game-service.example:443/v2/accounts?exists=" + type + "&val=" + val;
+		string url = "https://api.game-service.example:443/v2/accounts?exists=" + type + "&val=" + val;
 
         // The empty callback discards the response.
-        HTTPRequest request = new HTTPRequest(new Uri(eurl), (HTTPRequest req, HTTPResponse resp) =>
+        HTTPRequest request = new HTTPRequest(new Uri(url), (HTTPRequest req, HTTPResponse resp) =>
         {
         });
 

@@ -123,8 +123,8 @@ public class S3Interface : MonoBehaviour {
 
 
     public IEnumerator MarkCaptureScreenComplete(string jpgURL) {
-        string poo = "bloxels-capture-results/";
-        int startIndex = jpgURL.IndexOf(poo) + poo.Length;
+        string bucketPrefix = "bloxels-capture-results/";
+        int startIndex = jpgURL.IndexOf(bucketPrefix) + bucketPrefix.Length;
         string key = jpgURL.Substring(startIndex);
         string url = S3UtilityEndpoint+"capture/renameImage";
 
@@ -155,8 +155,8 @@ public class S3Interface : MonoBehaviour {
     }
 
     public IEnumerator DeleteCaptureData(string jpgURL, string jsonURL) {
-        string poo = "bloxels-capture-results/";
-        int startIndex = jpgURL.IndexOf(poo) + poo.Length;
+        string bucketPrefix = "bloxels-capture-results/";
+        int startIndex = jpgURL.IndexOf(bucketPrefix) + bucketPrefix.Length;
         string jpgKey = jpgURL.Substring(startIndex);
         string url = S3UtilityEndpoint+"capture/remove";
 
@@ -173,7 +173,7 @@ public class S3Interface : MonoBehaviour {
         request.Send();
         yield return StartCoroutine(request);
 
-        startIndex = jsonURL.IndexOf(poo) + poo.Length;
+        startIndex = jsonURL.IndexOf(bucketPrefix) + bucketPrefix.Length;
         string jsonKey = jsonURL.Substring(startIndex);
         yield return StartCoroutine(DeleteMetaFile(jsonKey));
     }

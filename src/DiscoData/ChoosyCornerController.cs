@@ -207,8 +207,8 @@ namespace DiscoData
                     Image blockDisplayImage = blockDisplayImages[x, y];
                     // Every colour in the metadata must have a key in the map, or the dictionary
                     // lookup throws.
-                    Color blockDislplayColor = _blockColorToUnityColor[currentMetaData.blockColors[index]];
-                    blockDisplayImage.color = blockDislplayColor;
+                    Color blockDisplayColor = _blockColorToUnityColor[currentMetaData.blockColors[index]];
+                    blockDisplayImage.color = blockDisplayColor;
 
                     index++;
                 }
@@ -297,8 +297,8 @@ namespace DiscoData
 
             _currentRootDirectoryPath = rootDirectoryPath;
 
-            SearchOption SO = !recursive ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories;
-            _imagePaths = Directory.GetFiles(rootDirectoryPath, "*.png", SO);
+            SearchOption searchOption = !recursive ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories;
+            _imagePaths = Directory.GetFiles(rootDirectoryPath, "*.png", searchOption);
 
             if (_imagePaths == null || _imagePaths.Length == 0)
             {
@@ -352,11 +352,11 @@ namespace DiscoData
             //drop the alpha chanel and restore the mats rgb chanel
             List<Mat> channels = new List<Mat>(4);
             Core.split(_originalMat, channels);
-            List<Mat> argb = new List<Mat>(3);
-            argb.Add(channels[1]);
-            argb.Add(channels[2]);
-            argb.Add(channels[3]);
-            Core.merge(argb, _originalMat);
+            List<Mat> rgb = new List<Mat>(3);
+            rgb.Add(channels[1]);
+            rgb.Add(channels[2]);
+            rgb.Add(channels[3]);
+            Core.merge(rgb, _originalMat);
 
             _currentPathIndex = index;
         }
@@ -528,7 +528,7 @@ namespace DiscoData
             loadingOverlay.SetActive(false);
             // Contrast resets to none for each capture, matching the unenhanced copy in
             // _displayMat.
-            _claheClip = 00.0;
+            _claheClip = 0.0;
             _clahe.setClipLimit(_claheClip);
             UpdateCornersFromMetaData();
             UpdateBlockColorsDisplayFromMetaData();
@@ -711,9 +711,9 @@ namespace DiscoData
             _claheClip -= 0.1;
             // At zero the untouched original is shown again instead of running CLAHE with no clip
             // limit.
-            if (_claheClip <= 00.00)
+            if (_claheClip <= 0.0)
             {
-                _claheClip = 00.0;
+                _claheClip = 0.0;
                 _clahe.setClipLimit(_claheClip);
                 _originalMat.copyTo(_displayMat);
                 Utils.fastMatToTexture2D(_displayMat, _displayTexture);
@@ -731,18 +731,18 @@ namespace DiscoData
 
         private void ApplyClahe()
         {
-            using (Mat lab = new Mat(_originalMat.size(), CvType.CV_8UC3))
+            using (Mat hsv = new Mat(_originalMat.size(), CvType.CV_8UC3))
             {
-                // Despite the variable name, the image is converted to HSV and only the V plane is
-                // equalised, so hue and saturation stay as they were.
-                Imgproc.cvtColor(_originalMat, lab, Imgproc.COLOR_RGB2HSV);
+                // The image is converted to HSV and only the V plane is equalised, so hue and
+                // saturation stay as they were.
+                Imgproc.cvtColor(_originalMat, hsv, Imgproc.COLOR_RGB2HSV);
 
-                List<Mat> labPlanes = new List<Mat>(3);
-                Core.split(lab, labPlanes);
-                _clahe.apply(labPlanes[2], labPlanes[2]);
+                List<Mat> hsvPlanes = new List<Mat>(3);
+                Core.split(hsv, hsvPlanes);
+                _clahe.apply(hsvPlanes[2], hsvPlanes[2]);
 
-                Core.merge(labPlanes, lab);
-                Imgproc.cvtColor(lab, _displayMat, Imgproc.COLOR_HSV2RGB);
+                Core.merge(hsvPlanes, hsv);
+                Imgproc.cvtColor(hsv, _displayMat, Imgproc.COLOR_HSV2RGB);
             }            
         }
 

@@ -114,7 +114,7 @@ namespace DiscoData
 					string lastFour = responseURLs [i].Substring (responseURLs[i].Length - 4, 4);
 					if (lastFour == "lete") {
 						string url = responseURLs [i];
-						string jsonFile = url.Replace (".jpg.complete", ".json");;
+						string jsonFile = url.Replace (".jpg.complete", ".json");
 						if (responseURLs.Contains (jsonFile)) {
 							filteredURLs.Add (url);
 						}
@@ -140,7 +140,7 @@ namespace DiscoData
             // A second click stops the run still going, which shares the same totals and lists.
             if (_analyzerRoutine != null) StopCoroutine(_analyzerRoutine);
             var fileNameList = Directory.GetFiles(_directoryPath);
-            PopulateFileDicitonaty(fileNameList);
+            PopulateFileDictionary(fileNameList);
 
             _analyzerRoutine = StartCoroutine(AnalyzeAllDistributed(false));
         }
@@ -151,7 +151,7 @@ namespace DiscoData
             
             if (_analyzerRoutine != null) StopCoroutine(_analyzerRoutine);
             var fileNameList = Directory.GetFiles(_directoryPath);
-            PopulateFileDicitonaty(fileNameList);
+            PopulateFileDictionary(fileNameList);
 
             _analyzerRoutine = StartCoroutine(AnalyzeAllDistributed(true));
         }
@@ -181,9 +181,9 @@ namespace DiscoData
             var height = _BoardMarginMask.height();
             var innerSubmat = _BoardMarginMask.submat(borderWidth, height - borderWidth, borderWidth, width - borderWidth);
             innerSubmat.setTo(new Scalar(255));
-            var secondSubmat = 40 + borderWidth;
-            var anotherSubmat = _BoardMarginMask.submat(secondSubmat, height - secondSubmat, secondSubmat, width - secondSubmat);
-            anotherSubmat.setTo(new Scalar(0));
+            var centerOffset = 40 + borderWidth;
+            var centerSubmat = _BoardMarginMask.submat(centerOffset, height - centerOffset, centerOffset, width - centerOffset);
+            centerSubmat.setTo(new Scalar(0));
         }
 
         private void WarpFromCurrentCorners()
@@ -379,7 +379,7 @@ namespace DiscoData
             if (recordData) ColorClassifier.RecordAllRoiData(metaData, ColorCurveData, calculatedCCT, 0);
         }
 
-        private void PopulateFileDicitonaty(string[] files)
+        private void PopulateFileDictionary(string[] files)
         {
             fileLookup.Clear();
             for (int i = 0; i < files.Length; ++i)

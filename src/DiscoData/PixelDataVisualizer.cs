@@ -57,8 +57,8 @@ namespace DiscoData
         {
             for (int i = 0; i < channelButtons.Length; i++)
             {
-                var newInt = i;
-                channelButtons[i].onClick.AddListener(()=> ToggleChannel(newInt));
+                var channelIndex = i;
+                channelButtons[i].onClick.AddListener(()=> ToggleChannel(channelIndex));
             }
         }
 

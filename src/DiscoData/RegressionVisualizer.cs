@@ -115,13 +115,13 @@ namespace DiscoData
             {
                 // Plots colours 0..7 only as far as the colorCurves length goes. All slots must be
                 // filled by ConvertDataToRectangularCoordinates.
-                PlotDataForBlockColor((BlockColor)(byte)i);
+                PlotDataForBlockColor((BlockColor)i);
             }
         }
 
         void PlotDataForBlockColor(BlockColor blockColor)
         {
-            var dataArray = allColorsChannelData[(int) (byte) blockColor];
+            var dataArray = allColorsChannelData[(int) blockColor];
             int numDataPoints = dataArray.xVals.Length;
             var keyFrames = new Keyframe[numDataPoints];
 
@@ -134,11 +134,11 @@ namespace DiscoData
                 // One marker is created per data point. Calling this again adds duplicates instead
                 // of replacing the old markers.
                 var newMedianPoint = Instantiate(medianPointPrefab);
-                newMedianPoint.spriteRenderer.color = colorLookup[(int) (byte) blockColor];
+                newMedianPoint.spriteRenderer.color = colorLookup[(int) blockColor];
                 newMedianPoint.selfTransform.position = new Vector3((float) x, (float) y, 0);
             }
 
-            colorCurves[(int) (byte) blockColor] = new AnimationCurve(keyFrames);
+            colorCurves[(int) blockColor] = new AnimationCurve(keyFrames);
         }
     }
 }
