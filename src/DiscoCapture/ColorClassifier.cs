@@ -301,7 +301,7 @@ namespace DiscoCapture {
                     bool filterBrightness = blockColor != BlockColor.Blank && blockColor != BlockColor.White;
 
                     int count = 0;
-                    for (int offset = 0; offset < _CurrentPixelData.Length; offset += 3) {
+                    for (int offset = 0; offset < _CurrentPixelData.Length; offset += _RoiChannelCount) {
                         if (filterBrightness) {
                             byte val = _CurrentPixelData[offset + 2];
                             if (val < _HueBrightnessThreshLow || val > _HueBrightnessThreshHigh) {

@@ -63,11 +63,10 @@ namespace DiscoCapture
 				if(!Mathf.Approximately(segment1.maxCCT, segment2.minCCT) && !Mathf.Approximately(segment1.minCCT, segment2.maxCCT))
 					return null;
 
-				CurveSegment c = new CurveSegment(Mathf.Min(segment1.minCCT, segment2.minCCT), Mathf.Max(segment1.maxCCT, segment2.maxCCT), segment1.totalHueDistanceScaled + segment2.totalHueDistanceScaled);
-				return c;
+				return new CurveSegment(Mathf.Min(segment1.minCCT, segment2.minCCT), Mathf.Max(segment1.maxCCT, segment2.maxCCT), segment1.totalHueDistanceScaled + segment2.totalHueDistanceScaled);
 			}
 
-			//Interface override
+			//Object override
 			public override bool Equals(System.Object obj)
 			{
 				// If parameter is null return false.
@@ -136,14 +135,14 @@ namespace DiscoCapture
 					return;
 				}
 
-				int crt = rVals.Length;
-				xVals = new double[crt];
-				yVals = new double[crt];
+				int count = rVals.Length;
+				xVals = new double[count];
+				yVals = new double[count];
 
 				// Each angle is in degrees; for example r = 2 at 90 degrees gives x = 0, y = 2.
 				double deg2RadFactor = Math.PI/180.0;
 
-				for(int i = 0; i < crt; ++i)
+				for(int i = 0; i < count; ++i)
 				{
 					double r = rVals[i];
 					double th = tVals[i];
@@ -402,10 +401,10 @@ namespace DiscoCapture
 		{
 			CurveSegment[] segments = new CurveSegment[numSegments];
 			// 1000 slices of the 0..20 graph give 0.02 units each.
-			float segmentLen = (float)(_CCTSpan / (double)numSegments);
+			float segmentLen = (float)(_CCTSpan / numSegments);
 			for(int i = 0; i < numSegments; ++i)
 			{
-				float cctMin = (float)(i * segmentLen);
+				float cctMin = i * segmentLen;
 				float cctMax = cctMin + segmentLen;
 				float maxHueSlope = 0.0f; 
 
@@ -462,18 +461,18 @@ namespace DiscoCapture
 					if(bestNeighbor == null)
 						continue;
 					
-					CurveSegment newbombine = CurveSegment.Combine(smallestSegment, bestNeighbor);
+					CurveSegment combined = CurveSegment.Combine(smallestSegment, bestNeighbor);
 					
 					int lowerIndex = Mathf.Min(iSmallestSegment, neighborIndex);
 					int higherIndex = Mathf.Max(iSmallestSegment, neighborIndex);
 					
 					// The merged segment replaces the lower index so currentMergedSegments stays
 					// ordered by CCT.
-					currentMergedSegments[lowerIndex] = newbombine;
+					currentMergedSegments[lowerIndex] = combined;
 					currentMergedSegments.RemoveAt(higherIndex);
 					slopeSegments.Remove(smallestSegment);
 					slopeSegments.Remove(bestNeighbor);
-					slopeSegments.Add(newbombine);
+					slopeSegments.Add(combined);
 					
 					slopesChanged = true;
 				}
@@ -539,7 +538,7 @@ namespace DiscoCapture
 			bool hitEdge = true;
 			for(int iCCT = 0; iCCT < CaptureController.FrameBufferLength; ++iCCT)
 			{
-				float cct = (float)CCTs[iCCT];
+				float cct = CCTs[iCCT];
 				// The CCTs arrive relative to MinCCTFromData (ColorClassifier stores them so), so
 				// they are only scaled here, while FinalCCTs adds the minimum back below.
 				float notchSearchValue = (float)(cct * _CCTScale);
@@ -578,7 +577,7 @@ namespace DiscoCapture
 				for(int iChannel = 0; iChannel < 8; ++iChannel)
 				{
 					//scale value backward and we'll get the approximation of the graph we're working on, so map ccts to hues
-					float huePreScale = (float)(_ColorCurves[iChannel].Evaluate((float)notchSearchValue) / _HueScale);
+					float huePreScale = (float)(_ColorCurves[iChannel].Evaluate(notchSearchValue) / _HueScale);
 					//finally, wrap the angle into [0, 360] and halve it for the byte hue range
 					if(huePreScale < 0.0f)
 					{

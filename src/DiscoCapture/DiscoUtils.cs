@@ -72,9 +72,7 @@ namespace DiscoCapture
             int j = returnedLength / 2;
             // For an even count the two middle values are averaged with integer division, so 3 and
             // 6 give 4. A zero length makes j - 1 equal -1, which throws.
-            int res = returnedLength % 2 == 0 ? (values[j] + values[j - 1]) / 2 : values[j];
-
-            return res;
+            return returnedLength % 2 == 0 ? (values[j] + values[j - 1]) / 2 : values[j];
         }
 
         public static short GetMedianShort(short[] values, int length) {
@@ -83,7 +81,7 @@ namespace DiscoCapture
             int i = length / 2;
             // The sum is computed as int, so two large shorts cannot overflow before halving. The
             // average always lies between them, so the cast back to short is lossless.
-            int res = length % 2 == 0 ? ((short)values[i] + (short)values[i - 1]) / 2 : values[i];
+            int res = length % 2 == 0 ? (values[i] + values[i - 1]) / 2 : values[i];
             return (short)res;
         }
     }
