@@ -43,15 +43,14 @@ public static class SecurePlayerPrefs {
     public static bool HasKey(string key, bool decryptKey = true)
     {
         var encryptedKey = decryptKey ? GenerateMD5(key) : key;
-        bool hasKey = PlayerPrefs.HasKey(encryptedKey);
-        return hasKey;
+        return PlayerPrefs.HasKey(encryptedKey);
     }
 
     private static string GenerateMD5(string text)
     {
-        MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
+        MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         byte[] data = System.Text.Encoding.UTF8.GetBytes(text);
-        data = x.ComputeHash(data);
+        data = md5.ComputeHash(data);
         System.Text.StringBuilder resultData = new System.Text.StringBuilder();
         for (int i = 0; i < data.Length; i++)
         {

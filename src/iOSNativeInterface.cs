@@ -97,9 +97,9 @@ public class iOSNativeInterface : MonoBehaviour {
             _playCameraSession();
     }
 
-    public static void SetExposureValue(double d)
+    public static void SetExposureValue(double exposureValue)
     {
         if (Application.platform != RuntimePlatform.OSXEditor)
-            _setExposureValue(d);
+            _setExposureValue(exposureValue);
     }
 }

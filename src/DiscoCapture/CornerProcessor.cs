@@ -187,8 +187,8 @@ namespace DiscoCapture
             // in place. It is one pixel narrower than the warped square.
             if (_perspectiveCorrectedSubmat == null)
             {
-                int line = CaptureController.PreviewHeight - 1;
-                OpenCVForUnity.Rect r = new OpenCVForUnity.Rect(0, 0, line, line);
+                int side = CaptureController.PreviewHeight - 1;
+                OpenCVForUnity.Rect r = new OpenCVForUnity.Rect(0, 0, side, side);
                 _perspectiveCorrectedSubmat = _warp.submat(r);
             }
 
@@ -439,7 +439,7 @@ namespace DiscoCapture
             // vertices. Otherwise the input corner is returned unchanged.
             _contours.Clear();
             MatOfPoint2f dstVertices = new MatOfPoint2f();
-            MatOfPoint dstMat = null;
+            MatOfPoint cornerContour = null;
             Imgproc.findContours(source, _contours, new Mat(), Imgproc.RETR_EXTERNAL,
                 Imgproc.CHAIN_APPROX_TC89_KCOS);
             int contourCount = _contours.Count;
@@ -448,18 +448,18 @@ namespace DiscoCapture
                 double area = Imgproc.contourArea(_contours[index]);
                 if (area >= _cornerContourMinArea && area <= _cornerContourMaxArea)
                 {
-                    dstMat = _contours[index];
+                    cornerContour = _contours[index];
                     break;
                 }
             }
 
-            if (dstMat == null)
+            if (cornerContour == null)
             {
                 return corner;
             }
 
             MatOfInt hullInt = new MatOfInt();
-            Imgproc.convexHull(dstMat, hullInt);
+            Imgproc.convexHull(cornerContour, hullInt);
 
             int size = hullInt.rows();
             // The hull index buffer grows to fit the hull but never shrinks; only the first size
@@ -471,12 +471,12 @@ namespace DiscoCapture
 
             Utils.copyFromMat(hullInt, _hullIntArray);
             Point[] hullPoints = new Point[size];
-            int[] hullIndex = new int[2]; // [x,y]
+            int[] hullPoint = new int[2]; // [x,y]
 
             for (int j = 0; j < hullInt.rows(); j++)
             {
-                dstMat.get(_hullIntArray[j], 0, hullIndex);
-                hullPoints[j] = new Point(hullIndex[0], hullIndex[1]);
+                cornerContour.get(_hullIntArray[j], 0, hullPoint);
+                hullPoints[j] = new Point(hullPoint[0], hullPoint[1]);
             }
 
             dstVertices.fromArray(hullPoints);

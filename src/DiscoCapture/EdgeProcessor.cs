@@ -12,7 +12,7 @@ namespace DiscoCapture
     public class EdgeProcessor
     {
         /// <summary>
-        /// This is public and swapped by init, so the thresholds read in preProcess and
+        /// This is public and may be replaced by callers, so the thresholds read in preProcess and
         /// findPolygonHull may change between frames.
         /// </summary>
         public EdgeDetectionParams settings;
@@ -150,14 +150,14 @@ namespace DiscoCapture
             Utils.copyFromMat(_hullInt, _hullIntArray);
 
             _finalPointsArray = new Point[length];
-            int[] p = new int[2];
+            int[] hullPoint = new int[2];
 
             for (int k = 0; k < length; k++)
             {
                 // The hull returns indices into the contour, so each point is looked up in
                 // polygonMat rather than read directly.
-                polygonMat.get(_hullIntArray[k], 0, p);
-                _finalPointsArray[k] = new Point((double)p[0], (double)p[1]);
+                polygonMat.get(_hullIntArray[k], 0, hullPoint);
+                _finalPointsArray[k] = new Point(hullPoint[0], hullPoint[1]);
             }
 
             _finalPolyPoints.fromArray(_finalPointsArray);

@@ -5,7 +5,7 @@ using OpenCVForUnity;
 namespace DiscoCapture
 {
     /// <summary>
-    /// Primary preprocessor 1a
+    /// Primary preprocessor
     /// </summary>
     public class GridPreProcessor
     {
@@ -35,7 +35,7 @@ namespace DiscoCapture
         /// Sobel writes 16-bit signed output here, so the _sobelX/Y Mats are reallocated to that
         /// type despite being created as 8UC1.
         /// </summary>
-        private int _dDepth = 3; //3 = 16S/Grayscale Only
+        private int _dDepth = CvType.CV_16S; //Grayscale Only
 
         //Threshold for binary filter, should yield well defined white noise around cubes, cell lines and edges
         private float _binaryNoiseThreshold = 40f;

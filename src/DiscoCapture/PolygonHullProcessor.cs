@@ -82,13 +82,13 @@ namespace DiscoCapture
 			hullMatOfInt.Dispose();
 
 			Point[] hullPoints = new Point[numHullEntries];
-			int[] navi = new int[ 2 ];
+			int[] hullPoint = new int[ 2 ];
 			
 			for ( int i = 0; i < numHullEntries; i++ ) {
 				// The hull holds indices into the contour, so each hull point is read back from
 				// the contour.
-				_bestContour.get(_hullIntArray[i], 0, navi);
-				hullPoints[i] = new Point(navi[0], navi[1] );
+				_bestContour.get(_hullIntArray[i], 0, hullPoint);
+				hullPoints[i] = new Point(hullPoint[0], hullPoint[1] );
 			}
 			
 			_finalPolyPoints.fromArray(hullPoints);

@@ -121,9 +121,7 @@ namespace DiscoCapture
 
 		private bool tryPassingSize()
 		{
-			var result = false;
-			result = webcamTexture.width > 16 && webcamTexture.height > 16;
-			return result;
+			return webcamTexture.width > 16 && webcamTexture.height > 16;
 		}
 
 		/// <summary>
