@@ -21,7 +21,7 @@ public class BatchBrainJob : ThreadedJob {
 
 	protected override void ThreadFunction() {
 		isRunning = true;
-		SetupBoardPool();
+		SetupBrainPool();
 	}
 
 	protected override void OnFinished() {
@@ -36,32 +36,32 @@ public class BatchBrainJob : ThreadedJob {
 
 	public string badBrainName; //this is so when it suddenly fails at a specific project, we know who the culprit is. 
 
-	void SetupBoardPool() {
+	void SetupBrainPool() {
 
 		brainPool = new Dictionary<string, BloxelBrain>();
 		tags = new List<string>();
 		directoriesWithMissingProjects = new List<DirectoryInfo>(); //here to hold dirs that have no json but are still there.
 
-		DirectoryInfo[] savedBoardDirs = BloxelBrain.GetSavedBrains();
+		DirectoryInfo[] savedBrainDirs = BloxelBrain.GetSavedBrains();
 
-		for (int i = 0; i < savedBoardDirs.Length; i++) {
+		for (int i = 0; i < savedBrainDirs.Length; i++) {
 
 			BloxelBrain _b = null;
 
 			// A folder with no brain file is queued and deleted only after the whole scan has
 			// finished.
-			if (!File.Exists(savedBoardDirs[i].FullName + "/" + BloxelBrain.filename)) {
-				directoriesWithMissingProjects.Add(savedBoardDirs[i]);
+			if (!File.Exists(savedBrainDirs[i].FullName + "/" + BloxelBrain.filename)) {
+				directoriesWithMissingProjects.Add(savedBrainDirs[i]);
 			} else {
 
 				// Set before parsing, so a crash during the load leaves the path of the file that
 				// caused it.
-				badBrainName = savedBoardDirs [i].FullName + "/" + BloxelBrain.filename;
+				badBrainName = savedBrainDirs [i].FullName + "/" + BloxelBrain.filename;
 
 				// A failed read or parse leaves _b null, so the folder is skipped and left on
 				// disk.
 				try {
-					using (TextReader _f = File.OpenText(savedBoardDirs [i].FullName + "/" + BloxelBrain.filename)) {
+					using (TextReader _f = File.OpenText(savedBrainDirs [i].FullName + "/" + BloxelBrain.filename)) {
 						JsonTextReader _j = new JsonTextReader(_f);
 						_b = new BloxelBrain(_j);
 					}
@@ -72,7 +72,7 @@ public class BatchBrainJob : ThreadedJob {
 				if (_b != null) {
 					// A brain that parsed without an ID has its whole folder deleted.
 					if(_b.ID() == null) {
-						Directory.Delete(savedBoardDirs[i].FullName,true);
+						Directory.Delete(savedBrainDirs[i].FullName,true);
 					} else{
 
 						// Duplicate IDs keep the first brain found; tags from the later duplicates

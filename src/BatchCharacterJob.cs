@@ -42,23 +42,23 @@ public class BatchCharacterJob : ThreadedJob {
 		tags = new List<string>();
 		directoriesWithMissingProjects = new List<DirectoryInfo>(); //here to hold dirs that have no json but are still there.
 
-		DirectoryInfo[] savedBoardDirs = BloxelCharacter.GetSavedProjects();
+		DirectoryInfo[] savedCharacterDirs = BloxelCharacter.GetSavedProjects();
 
-		for (int i = 0; i < savedBoardDirs.Length; i++) {
+		for (int i = 0; i < savedCharacterDirs.Length; i++) {
 
 			BloxelCharacter _b = null;
 
-			if (!File.Exists(savedBoardDirs[i].FullName + "/" + BloxelCharacter.filename)) {
-				directoriesWithMissingProjects.Add(savedBoardDirs[i]);
+			if (!File.Exists(savedCharacterDirs[i].FullName + "/" + BloxelCharacter.filename)) {
+				directoriesWithMissingProjects.Add(savedCharacterDirs[i]);
 			} else {
 
 				// Set before parsing, so it names the file that was being read when a failure
 				// stops the job.
-				badCharacterName = savedBoardDirs [i].FullName + "/" + BloxelCharacter.filename;
+				badCharacterName = savedCharacterDirs [i].FullName + "/" + BloxelCharacter.filename;
 
 				// A parse failure leaves _b null, and that folder is neither pooled nor deleted.
 				try {
-					using (TextReader _f = File.OpenText(savedBoardDirs [i].FullName + "/" + BloxelCharacter.filename)) {
+					using (TextReader _f = File.OpenText(savedCharacterDirs [i].FullName + "/" + BloxelCharacter.filename)) {
 						JsonTextReader _j = new JsonTextReader(_f);
 						_b = new BloxelCharacter(_j, false);
 					}
@@ -70,9 +70,9 @@ public class BatchCharacterJob : ThreadedJob {
 					// A character is only kept if it has an ID and at least one animation; in
 					// every other case its folder is deleted.
 					if(_b.ID() == null) {
-						Directory.Delete(savedBoardDirs[i].FullName,true);
+						Directory.Delete(savedCharacterDirs[i].FullName,true);
 					} else if(_b.animations.Count == 0) {
-						Directory.Delete(savedBoardDirs[i].FullName,true);
+						Directory.Delete(savedCharacterDirs[i].FullName,true);
 					} else {
 
 						// When IDs repeat, the first character found wins and later ones add no

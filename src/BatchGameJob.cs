@@ -42,25 +42,25 @@ public class BatchGameJob : ThreadedJob {
 		tags = new List<string>();
 		directoriesWithMissingProjects = new List<DirectoryInfo>(); //here to hold dirs that have no json but are still there.
 
-		DirectoryInfo[] savedBoardDirs = BloxelGame.GetSavedDirectories();
+		DirectoryInfo[] savedGameDirs = BloxelGame.GetSavedDirectories();
 
-		for (int i = 0; i < savedBoardDirs.Length; i++) {
+		for (int i = 0; i < savedGameDirs.Length; i++) {
 
 			BloxelGame _b = null;
 
 			// A folder with no game file is queued for deletion once the scan is done.
-			if (!File.Exists(savedBoardDirs[i].FullName + "/" + BloxelGame.filename)) {
-				directoriesWithMissingProjects.Add(savedBoardDirs[i]);
+			if (!File.Exists(savedGameDirs[i].FullName + "/" + BloxelGame.filename)) {
+				directoriesWithMissingProjects.Add(savedGameDirs[i]);
 			} else {
 
 				// Set before parsing, so it holds the path of the file that was being read if the
 				// load fails.
-				badGameName = savedBoardDirs [i].FullName + "/" + BloxelGame.filename;
+				badGameName = savedGameDirs [i].FullName + "/" + BloxelGame.filename;
 
 				// Any exception leaves _b null, so an unreadable game is skipped and its folder is
 				// kept.
 				try {
-					using (TextReader _f = File.OpenText(savedBoardDirs [i].FullName + "/" + BloxelGame.filename)) {
+					using (TextReader _f = File.OpenText(savedGameDirs [i].FullName + "/" + BloxelGame.filename)) {
 						JsonTextReader _j = new JsonTextReader(_f);
 						_b = new BloxelGame(_j, false);
 					}
@@ -71,7 +71,7 @@ public class BatchGameJob : ThreadedJob {
 				if (_b != null) {
 					// A game that parsed without an ID has its folder removed.
 					if(_b.ID() == null) {
-						Directory.Delete(savedBoardDirs[i].FullName,true);
+						Directory.Delete(savedGameDirs[i].FullName,true);
 					} else{
 
 						// The first game seen for an ID is kept, and later duplicates are dropped

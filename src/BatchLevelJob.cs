@@ -44,23 +44,23 @@ public class BatchLevelJob : ThreadedJob {
 		borkedLevels = new List<BloxelLevel>();
 		directoriesWithMissingProjects = new List<DirectoryInfo>(); //here to hold dirs that have no json but are still there.
 
-		DirectoryInfo[] savedBoardDirs = BloxelLevel.GetSavedDirectories();
+		DirectoryInfo[] savedLevelDirs = BloxelLevel.GetSavedDirectories();
 
-		for (int i = 0; i < savedBoardDirs.Length; i++) {
+		for (int i = 0; i < savedLevelDirs.Length; i++) {
 
 			BloxelLevel _b = null;
 
 			// A folder with no level file is queued and deleted after the scan.
-			if (!File.Exists(savedBoardDirs[i].FullName + "/" + BloxelLevel.filename)) {
-				directoriesWithMissingProjects.Add(savedBoardDirs[i]);
+			if (!File.Exists(savedLevelDirs[i].FullName + "/" + BloxelLevel.filename)) {
+				directoriesWithMissingProjects.Add(savedLevelDirs[i]);
 			} else {
 
 				// Set before parsing, so it names the file that was being read when a failure
 				// happens.
-				badLevelName = savedBoardDirs [i].FullName + "/" + BloxelLevel.filename;
+				badLevelName = savedLevelDirs [i].FullName + "/" + BloxelLevel.filename;
 
 				try {
-					using (TextReader _f = File.OpenText(savedBoardDirs [i].FullName + "/" + BloxelLevel.filename)) {
+					using (TextReader _f = File.OpenText(savedLevelDirs [i].FullName + "/" + BloxelLevel.filename)) {
 						JsonTextReader _j = new JsonTextReader(_f);
 						_b = new BloxelLevel(_j, false);
 					}
@@ -74,30 +74,30 @@ public class BatchLevelJob : ThreadedJob {
 					if(_b.ID() == null) {
 						//MAKE one!
 						//make a new board
-						string[] _sSplit = savedBoardDirs[i].FullName.Split(new char[] { '/', '\\' });
+						string[] _sSplit = savedLevelDirs[i].FullName.Split(new char[] { '/', '\\' });
 						// The last path segment is the folder name. It must parse as a Guid,
 						// because it becomes the level's ID.
 						string _dir = _sSplit[_sSplit.Length - 1];
 
-						BloxelBoard _b1 = new BloxelBoard(true);
+						BloxelBoard _newBoard = new BloxelBoard(true);
 						// Fills a 13×13 grid, so 169 cells in all, with orange.
 						for (int j = 0; j < 13; j++) {
 							for (int k = 0; k < 13; k++) {
-								_b1.blockColors[j, k] = BlockColor.Orange;
+								_newBoard.blockColors[j, k] = BlockColor.Orange;
 							}
 						}
 
-						extraBoards.Add(_b1.ID(), _b1);
+						extraBoards.Add(_newBoard.ID(), _newBoard);
 
-						BloxelLevel _l = new BloxelLevel(_b1, false);
+						BloxelLevel _newLevel = new BloxelLevel(_newBoard, false);
 						// Parsing throws if the folder name is not a valid Guid. That exception is
 						// outside the try block, so it ends the whole scan.
-						_l.id = new System.Guid(_dir);
-						_l.projectPath = savedBoardDirs[i].FullName;
+						_newLevel.id = new System.Guid(_dir);
+						_newLevel.projectPath = savedLevelDirs[i].FullName;
 						// Writes the rebuilt level straight back to its original folder.
-						_l.Save(false, true);
+						_newLevel.Save(false, true);
 
-						_b = _l;
+						_b = _newLevel;
 
 					}
 

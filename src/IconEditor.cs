@@ -344,17 +344,17 @@ public class IconEditor : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
         RectTransformUtility.ScreenPointToLocalPointInRectangle(_selfRectTransform, inputPos, uiCamera, out localPoint);
         localPoint.Set(localPoint.x + _selfRectTransform.sizeDelta.x / 2, localPoint.y + _selfRectTransform.sizeDelta.y / 2);
 
-        var test = new GridLocation(
-                (int)Mathf.FloorToInt(localPoint.x / (_selfRectTransform.sizeDelta.x / iconSize)),
-                (int)Mathf.FloorToInt(localPoint.y / (_selfRectTransform.sizeDelta.y / iconSize)));
+        var location = new GridLocation(
+                Mathf.FloorToInt(localPoint.x / (_selfRectTransform.sizeDelta.x / iconSize)),
+                Mathf.FloorToInt(localPoint.y / (_selfRectTransform.sizeDelta.y / iconSize)));
 
         // currentLocation is stored even when out of range; callers must check the return value
         // before painting.
-        currentLocation = test;
-        if (test.c < 0 || test.c >= iconSize)
+        currentLocation = location;
+        if (location.c < 0 || location.c >= iconSize)
             return false;
 
-        if (test.r < 0 || test.r >= iconSize)
+        if (location.r < 0 || location.r >= iconSize)
             return false;
 
         return true;
@@ -381,9 +381,8 @@ public class IconEditor : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
         int verticalWidth = iconSize;
         int horizontalWidth = iconSize;
 
-        // Despite its name this is the cell pitch, used for spacing and length; each line is 2
-        // units thick.
-        float lineThickness = _selfRectTransform.sizeDelta.x / iconSize;
+        // The cell pitch, used for spacing and length; each line is 2 units thick.
+        float cellSize = _selfRectTransform.sizeDelta.x / iconSize;
 
         _gridLines = new UILineRenderer[verticalCount + horizontalCount];
         var lineIndex = 0;
@@ -399,8 +398,8 @@ public class IconEditor : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
             lineGameObject.transform.localPosition = Vector3.zero;
             lineGameObject.transform.localRotation = Quaternion.identity;
 
-            rt.sizeDelta = new Vector2(2, verticalWidth * lineThickness);
-            rt.anchoredPosition = new Vector2(i * lineThickness, 0);
+            rt.sizeDelta = new Vector2(2, verticalWidth * cellSize);
+            rt.anchoredPosition = new Vector2(i * cellSize, 0);
             ui.Points = new[] { Vector2.zero, new Vector2(0, 1) };
             ui.color = gridLineColor;
 
@@ -419,8 +418,8 @@ public class IconEditor : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
             lineGameObject.transform.localPosition = Vector3.zero;
             lineGameObject.transform.localRotation = Quaternion.identity;
 
-            rt.sizeDelta = new Vector2(horizontalWidth * lineThickness, 2);
-            rt.anchoredPosition = new Vector2(0, i * lineThickness);
+            rt.sizeDelta = new Vector2(horizontalWidth * cellSize, 2);
+            rt.anchoredPosition = new Vector2(0, i * cellSize);
             ui.Points = new[] { Vector2.zero, new Vector2(1, 0) };
             ui.color = gridLineColor;
 

@@ -67,13 +67,13 @@ public class LevelBackground : PoolableComponent
 
         foreach (var kvp in level.backgroundTiles)
         {
-            var rom = kvp.Key;
+            var location = kvp.Key;
             var board = kvp.Value;
 
             // The tile buffer is shared, so every copy reuses the same array and allocates
             // nothing.
             board.GetColorsNonAlloc(ref colorBufferTile, true);
-            backgroundTexture.SetPixels(rom.c * 13, rom.r * 13, 13, 13, colorBufferTile);
+            backgroundTexture.SetPixels(location.c * 13, location.r * 13, 13, 13, colorBufferTile);
         }
 
         backgroundTexture.Apply();

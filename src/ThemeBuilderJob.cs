@@ -59,16 +59,16 @@ public class ThemeBuilderJob : ThreadedJob {
 
 			// File names are expected to look like "kind_colour.json", for example
 			// "board_red.json", which gives a board stored under Red.
-			string[] _sTemp = templates [type] [i].Split (new char[] {'/'});
+			string[] _pathSplit = templates [type] [i].Split (new char[] {'/'});
 
-			string _fileName = _sTemp [_sTemp.Length - 1];
+			string _fileName = _pathSplit [_pathSplit.Length - 1];
 
-			string[] _sTemp1 = _fileName.Split (new char[] {'_'});
+			string[] _nameSplit = _fileName.Split (new char[] {'_'});
 
 			BloxelProject _proj = null;
 
 			// An unknown kind leaves _proj null, and that null is still stored under the colour.
-			switch (_sTemp1 [0]) {
+			switch (_nameSplit [0]) {
 
 			case "board":
 				_proj = new BloxelBoard (_json, DataSource.JSONString);
@@ -83,7 +83,7 @@ public class ThemeBuilderJob : ThreadedJob {
 
 			// A name with no underscore makes this index throw. An unknown colour is ignored, and
 			// a repeated colour overwrites the earlier one.
-			switch (_sTemp1[1]) {
+			switch (_nameSplit[1]) {
 
 			case "red.json":
 				_d [BlockColor.Red] = _proj;

@@ -44,7 +44,7 @@ public class UICaptureTemplatePicker : UIProjectPicker
 	}
 
     /// <summary>
-    /// Disables the CaptureManager while this UI is active
+    /// Pauses CaptureController processing while this UI is active
     /// </summary>
 	public void OnEnable()
 	{
@@ -53,7 +53,7 @@ public class UICaptureTemplatePicker : UIProjectPicker
 	}
 
     /// <summary>
-    /// Enables the CaptureManager again when this UI is no longer active
+    /// Resumes CaptureController processing when this UI is no longer active
     /// </summary>
     public void OnDisable()
     {
