@@ -11,7 +11,7 @@ namespace DiscoCapture
         /// The cached image is always resized to this size, and CopyImageDataToMatrix requires
         /// destinations of the same size.
         /// </summary>
-        private static readonly Size _Size = new Size(640, 480);
+        private static readonly Size _Size = new Size(_Width, _Height);
         private const int _Width = 640;
         private const int _Height = 480;
 
